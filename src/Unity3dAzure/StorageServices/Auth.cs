@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+
+namespace Unity3dAzure.StorageServices
+{
+    public static class Auth
+    {
+        /// <summary>
+        /// Builds the URL from a fixed base plus resourcePath and query. It signs with the same
+        /// resourcePath, query and headers.
+        /// </summary>
+        public static StorageRequest CreateAuthorizedStorageRequest(StorageServiceClient client, Method method, string resourcePath = "", Dictionary<string, string> queryParams = null, Dictionary<string, string> headers = null, int contentLength = 0)
+        {
+            var baseUrl =
+                "https://exampleaccount.example/";
+
+            // With no queryParams the URL is just the base followed by resourcePath.
+            var url = UrlHelper.BuildQuery(baseUrl, queryParams, resourcePath);
+
+            var request = new StorageRequest(url, method);
+            request.AuthorizeRequest(client, method, resourcePath, queryParams, headers, contentLength);
+
+            return request;
+        }
+    }
+}
