@@ -1,5 +1,6 @@
 using Mage;
 using Mage.Effects;
+using RENNOVIA.Services.CrossPromotion;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -203,6 +204,19 @@ public class CPStateController : GlobalSingletonBehaviour<CPStateController>
         if (typeConfig == RemoteTypeConfig.App) return _remoteCPAppConfigUri;
         else if (typeConfig == RemoteTypeConfig.Cat) return _remoteCPCatConfigUri;
         return _remoteCPConfigUri;
+    }
+
+    /// <summary>
+    /// The apps of the language's sequence, in order, for the remote bundle loader.
+    /// </summary>
+    public List<AppBundleInfo> GetAppList(MageAppUILang lang)
+    {
+        List<AppBundleInfo> appList = new List<AppBundleInfo>();
+        foreach (string appId in appDataHolder.GetSequenceApp(lang))
+        {
+            appList.Add(new AppBundleInfo(appId));
+        }
+        return appList;
     }
 
     public string localCPConfigUri

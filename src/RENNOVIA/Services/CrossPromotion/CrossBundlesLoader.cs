@@ -126,7 +126,7 @@ while (!GlobalSingletonBehaviour<CrossManager>.instance.initialized)
     yield return new WaitForEndOfFrame();
 }
 
-var availableTags = GlobalSingletonBehaviour<CrossPromoStateController>.instance.GetAppList(lang);
+var availableTags = GlobalSingletonBehaviour<CPStateController>.instance.GetAppList(lang);
 // Loads at most numberOfPlaces apps; with 3 places and 2 tags, only the first 2 load.
 for (var i = 0; i < numberOfPlaces; ++i)
 {

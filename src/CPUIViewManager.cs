@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Root component of the cross-promotion view.
+/// </summary>
+public class CPUIViewManager : MonoBehaviour
+{
+}

@@ -1,0 +1,21 @@
+using System;
+using System.Collections;
+using UnityEngine;
+
+public static class MgCoroutineHelper
+{
+    public static IEnumerator WaitThenCallback(int frames, Action callback)
+    {
+        for (int i = 0; i < frames; i++)
+        {
+            yield return null;
+        }
+        callback();
+    }
+
+    public static IEnumerator WaitThenCallback(float seconds, Action callback)
+    {
+        yield return new WaitForSeconds(seconds);
+        callback();
+    }
+}

@@ -1,0 +1,4 @@
+namespace RemoteAssets
+{
+    public delegate void BundleDownloadEventHandler(BundleDownloadEventArgs args);
+}
