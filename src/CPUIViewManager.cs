@@ -5,4 +5,11 @@ using UnityEngine;
 /// </summary>
 public class CPUIViewManager : MonoBehaviour
 {
+    void Start()
+    {
+        foreach (CPAppHotInfo hotInfo in GetComponentsInChildren<CPAppHotInfo>())
+        {
+            hotInfo.UpdateAppInfo();
+        }
+    }
 }

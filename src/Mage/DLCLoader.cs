@@ -22,8 +22,8 @@ public class DLCLoader : MonoBehaviour
         None,
         Complete,
         Abort,
-        AfterDone,
-        AfterBreak
+        AfterDone = Complete,
+        AfterBreak = Abort
     }
 
     protected bool _isRetryLoad = false;

@@ -5,14 +5,16 @@ namespace Unity3dAzure.StorageServices
     public static class Auth
     {
         /// <summary>
-        /// Builds the URL from a fixed base plus resourcePath and query. It signs with the same
+        /// The storage account's base URL, a setting.
+        /// </summary>
+        public static string baseUrl = "https://exampleaccount.example/";
+
+        /// <summary>
+        /// Builds the URL from baseUrl plus resourcePath and query. It signs with the same
         /// resourcePath, query and headers.
         /// </summary>
         public static StorageRequest CreateAuthorizedStorageRequest(StorageServiceClient client, Method method, string resourcePath = "", Dictionary<string, string> queryParams = null, Dictionary<string, string> headers = null, int contentLength = 0)
         {
-            var baseUrl =
-                "https://exampleaccount.example/";
-
             // With no queryParams the URL is just the base followed by resourcePath.
             var url = UrlHelper.BuildQuery(baseUrl, queryParams, resourcePath);
 

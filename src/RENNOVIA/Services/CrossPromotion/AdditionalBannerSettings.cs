@@ -19,6 +19,7 @@ public class AdditionalBannerSettings : ScriptableObject
     {
         if (CustomCancelButton == null)
         {
+            CustomCancelButton = DefaultCancelButton;
         }
     }
 }

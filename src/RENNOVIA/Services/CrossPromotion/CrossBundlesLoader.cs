@@ -56,14 +56,15 @@ get
 }
 }
 /// <summary>
-/// Never assigned; the close button always comes from DefaultCancelButton in the shared settings.
+/// Never assigned; the close button is CustomCancelButton of the shared settings, which holds
+/// DefaultCancelButton where none is set.
 /// </summary>
 GameObject _bannerCloseButtonContainer;
 GameObject _bannerCloseButton
 {
 get
 {
-    return _bannerSettings.DefaultCancelButton;
+    return _bannerSettings.CustomCancelButton;
 }
 }
 
