@@ -1100,7 +1100,7 @@ public class CP31CfgInfo
                     for (int n = 0; n < jsonResult.keys.Count; n++)
                     {
                         JSONObject jsonItem = jsonResult.GetField(jsonResult.keys[n]);
-                        if (jsonItem != null || jsonItem.IsObject)
+                        if (jsonItem != null && jsonItem.IsObject)
                         {
                             appInfo.apps.Add(CP31AppInfo.FromJSON(jsonResult.keys[n], jsonItem));
                         }

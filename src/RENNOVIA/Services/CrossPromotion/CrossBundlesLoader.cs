@@ -239,8 +239,12 @@ LoadBanner(lang, appData, prefabCtrlComp);
 
 private void ProcessBanner(MageAppUILang lang, AppBundleInfo appData, GameObject prefab, PromoIconBehaviour iconCtrlComp)
 {
-// Cleared first, so the next icon in the queue can start even if the rest of this method throws.
-_requestedLangsLoaderState[lang] = false;
+// Cleared first, so the next icon in the queue can start even if the rest of this method throws. A
+// language cleared meanwhile stays out, so that RunDownloader can request it again.
+if (_requestedLangsLoaderState.ContainsKey(lang))
+{
+    _requestedLangsLoaderState[lang] = false;
+}
 
 prefab.name = StringUtility.GetBannerObjName(appData.appTag, lang);
 
