@@ -1,0 +1,154 @@
+using System.Collections.Generic;
+using System.IO;
+using RemoteAssets;
+using RENNOVIA.Services.CrossPromotion;
+using UnityEngine;
+using Xunit;
+
+public class BundleTests : TestHost
+{
+    [Fact]
+    public void LoaderLoadsIconThenBannerOfFirstPlacesWithCustomCancel()
+    {
+        UseApps("j9a", "j9b", "j9c");
+        ServeBundles("j9a", "j9b", "j9c");
+        GameObject custom = new GameObject("MyCancel");
+        custom.AddComponent<MeshRenderer>();
+        custom.transform.localScale = new Vector3(2f, 3f, 1f);
+        Resources.Load<AdditionalBannerSettings>(CrossConstants.additionalBannerComponentsPath).CustomCancelButton = custom;
+        var icons = new List<string>();
+        CrossBundlesLoader loader = MakeManager(2);
+        loader.DownloadedIconEvent += icon => icons.Add(icon.name + ":" + loader.GetComponentsInChildren<PromoBannerBehaviour>().Length);
+
+        Assert.True(EngineLoop.RunUntil(() => GameObject.Find("j9b-banner-en") != null, 60f));
+        EngineLoop.RunFor(30f);
+
+        Assert.Equal(new[] { "j9a-icon-en:0", "j9b-icon-en:1" }, icons);
+        Assert.Null(GameObject.Find("j9c-icon-en"));
+        GameObject banner = GameObject.Find("j9a-banner-en");
+        Assert.Equal("j9a", banner.GetComponent<PromoBannerBehaviour>().appTag);
+        GameObject close = banner.FindChild("close_banner");
+        Assert.Same(banner.transform.GetChild(0), close.transform.parent);
+        Assert.Equal(new Vector3(2f, 3f, 1f), close.GetComponent<BoxCollider>().size);
+        Assert.Equal("MyCancel(Clone)", banner.FindChild("cancel_button").transform.GetChild(0).name);
+    }
+
+    [Fact]
+    public void FailedBundleReleasesQueueAndIsRetriedAfterTenMinutes()
+    {
+        UseApps("r1a", "r1b", "r1c");
+        ServeBundles("r1b");
+        float failedAt = -1f;
+        BundleDownloadEventHandler failed = args => failedAt = Time.time;
+        RuntimeBundleManager.GetInstance().DownloadFailed += failed;
+        MakeManager(2);
+
+        Assert.True(EngineLoop.RunUntil(() => GameObject.Find("r1b-banner-en") != null, 60f));
+        RuntimeBundleManager.GetInstance().DownloadFailed -= failed;
+        ServeBundles("r1a");
+        EngineLoop.RunFor(failedAt + 599f - Time.time);
+        Assert.Null(GameObject.Find("r1a-icon-en"));
+
+        Assert.True(EngineLoop.RunUntil(() => GameObject.Find("r1a-banner-en") != null, 60f));
+        Assert.NotNull(GameObject.Find("r1a-icon-en"));
+    }
+
+    [Fact]
+    public void ClearLangDataStopsRemainingAppsOfLanguage()
+    {
+        UseApps("c1a", "c1b", "c1c");
+        ServeBundles("c1a", "c1b", "c1c");
+        CrossBundlesLoader loader = MakeManager(3);
+
+        Assert.True(EngineLoop.RunUntil(() => GameObject.Find("c1a-icon-en") != null, 60f));
+        loader.ClearLangData(MageAppUILang.en);
+        Assert.True(EngineLoop.RunUntil(() => GameObject.Find("c1a-banner-en") != null, 60f));
+        EngineLoop.RunFor(30f);
+
+        Assert.Null(GameObject.Find("c1b-icon-en"));
+    }
+
+    [Fact]
+    public void LanguageQueueGoesOnAfterSwitchingBack()
+    {
+        UseApps("s1a", "s1b", "s1c");
+        ServeBundles("s1a", "s1b", "s1c");
+        MakeManager(3);
+
+        Assert.True(EngineLoop.RunUntil(() => GameObject.Find("s1a-icon-en") != null, 60f));
+        AppState.instance.currentLang = MageAppUILang.ru;
+        EngineLoop.RunFor(60f);
+        AppState.instance.currentLang = MageAppUILang.en;
+
+        Assert.True(EngineLoop.RunUntil(() => GameObject.Find("s1c-banner-en") != null, 60f));
+    }
+
+    [Fact]
+    public void CachedBundleAnswersAtOnce()
+    {
+        const string name = "crosspromo-m10-icon-en";
+        ServeBundles("m10");
+        RuntimeBundleManager manager = RuntimeBundleManager.GetInstance();
+        Assert.Null(manager.GetAssetBundle(name));
+        Assert.True(EngineLoop.RunUntil(() => manager.GetAssetBundle(name) != null, 60f));
+        AssetBundle bundle = manager.GetAssetBundle(name);
+
+        var answers = new List<AssetBundle>();
+        BundleDownloadEventHandler completed = args => answers.Add(args.bundle);
+        manager.DownloadCompleted += completed;
+        manager.GetAssetBundleAsync(name);
+        manager.DownloadCompleted -= completed;
+
+        Assert.Equal(new[] { bundle }, answers);
+        Assert.NotNull(bundle.LoadAsset<GameObject>("m10"));
+    }
+
+    [Fact]
+    public void QueuedCallbackTakesCompletionBeforeEvent()
+    {
+        const string name = "crosspromo-q10-banner-en";
+        ServeBundles("q10");
+        RuntimeBundleManager manager = RuntimeBundleManager.GetInstance();
+        var events = new List<string>();
+        var calls = new List<string>();
+        BundleDownloadEventHandler completed = args => events.Add(args.bundleName);
+        manager.DownloadCompleted += completed;
+        manager.GetAssetBundleWithCallback(name, args => calls.Add(args.bundleName));
+        EngineLoop.RunUntil(() => calls.Count > 0, 60f);
+        manager.GetAssetBundleWithCallback(name, args => calls.Add(args.message));
+        manager.DownloadCompleted -= completed;
+
+        Assert.Equal(new[] { name, "Downloaded from RAM" }, calls);
+        Assert.Empty(events);
+    }
+
+    // The bundled config with its apps renamed, as the active download slot 1.
+    static void UseApps(string a, string b, string c)
+    {
+        string slot = Path.Combine(Application.persistentDataPath, "free", "UI", "CP", "1");
+        Directory.CreateDirectory(slot);
+        File.WriteAllText(Path.Combine(slot, "cp31a.json"), bundledConfig.Replace("appA", a).Replace("appB", b).Replace("appC", c));
+        PlayerPrefs.SetInt("mg_CP31_ActiveUpdate", 1);
+    }
+
+    void ServeBundles(params string[] tags)
+    {
+        foreach (string tag in tags)
+        {
+            foreach (string lang in new[] { "en", "ru" })
+            {
+                string path = "/app-communication/release/" + tag + "/crosspromo-" + tag + "-";
+                Serve("blobs", path + "icon-" + lang + ".unity3d", tag + ": MeshRenderer\n");
+                Serve("blobs", path + "banner-" + lang + ".unity3d", tag + ": MeshRenderer\n" + tag + "/scale: MeshRenderer\n" + tag + "/scale/cancel_button\n");
+            }
+        }
+    }
+
+    static CrossBundlesLoader MakeManager(int places)
+    {
+        GameObject manager = new GameObject("CrossManager");
+        CrossBundlesLoader loader = manager.AddComponent<CrossBundlesLoader>();
+        manager.AddComponent<CrossManager>().numberOfPlaces = places;
+        return loader;
+    }
+}
