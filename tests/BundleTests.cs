@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using RemoteAssets;
 using RENNOVIA.Services.CrossPromotion;
 using UnityEngine;
@@ -125,10 +124,7 @@ public class BundleTests : TestHost
     // The bundled config with its apps renamed, as the active download slot 1.
     static void UseApps(string a, string b, string c)
     {
-        string slot = Path.Combine(Application.persistentDataPath, "free", "UI", "CP", "1");
-        Directory.CreateDirectory(slot);
-        File.WriteAllText(Path.Combine(slot, "cp31a.json"), bundledConfig.Replace("appA", a).Replace("appB", b).Replace("appC", c));
-        PlayerPrefs.SetInt("mg_CP31_ActiveUpdate", 1);
+        UseSlot1(bundledConfig.Replace("appA", a).Replace("appB", b).Replace("appC", c));
     }
 
     void ServeBundles(params string[] tags)

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Analytics;
@@ -67,18 +66,6 @@ public class StampAndViewTests : TestHost
     static string[] Events()
     {
         return Analytics.sentEvents.Select(e => e.Key + " " + string.Join(",", e.Value.Select(p => p.Key + "=" + p.Value))).ToArray();
-    }
-
-    static void UseSlot1(string config, params string[] images)
-    {
-        string slot = Path.Combine(Application.persistentDataPath, "free", "UI", "CP", "1");
-        Directory.CreateDirectory(slot);
-        File.WriteAllText(Path.Combine(slot, "cp31a.json"), config);
-        foreach (string image in images)
-        {
-            File.Copy(Path.Combine(Application.dataPath, "Resources", "UI", "CP", image + ".png"), Path.Combine(slot, image + ".png"));
-        }
-        PlayerPrefs.SetInt("mg_CP31_ActiveUpdate", 1);
     }
 
     static CPAppHotInfo HotInfo(bool withIcon = true, bool withTitle = true)

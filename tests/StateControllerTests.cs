@@ -208,13 +208,7 @@ public class StateControllerTests : TestHost
 
     static CPStateController StartWith(string slotFile)
     {
-        Directory.CreateDirectory(Slot(1));
-        if (slotFile != null)
-        {
-            File.WriteAllText(Slot(1) + "/cp31a.json", slotFile);
-        }
-        PlayerPrefs.SetInt("mg_CP31_ActiveUpdate", 1);
-        PlayerPrefs.Save();
+        UseSlot1(slotFile);
         return StartController();
     }
 

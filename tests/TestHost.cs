@@ -56,6 +56,24 @@ public abstract class TestHost : IDisposable
     }
 
     /// <summary>
+    /// Makes download slot 1 the active one, holding the config (none where null) and bundled images.
+    /// </summary>
+    protected static void UseSlot1(string config, params string[] images)
+    {
+        string slot = Path.Combine(Application.persistentDataPath, "free", "UI", "CP", "1");
+        Directory.CreateDirectory(slot);
+        if (config != null)
+        {
+            File.WriteAllText(Path.Combine(slot, "cp31a.json"), config);
+        }
+        foreach (string image in images)
+        {
+            File.Copy(Path.Combine(Application.dataPath, "Resources", "UI", "CP", image + ".png"), Path.Combine(slot, image + ".png"));
+        }
+        PlayerPrefs.SetInt("mg_CP31_ActiveUpdate", 1);
+    }
+
+    /// <summary>
     /// Puts a file on a stand-in server: under "content" or "blobs", at the url path given.
     /// </summary>
     protected void Serve(string server, string urlPath, string text)
