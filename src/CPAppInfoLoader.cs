@@ -28,7 +28,7 @@ public class CPAppInfoLoader : DLCLoader
 
 	protected override void DoAfterLoadingItem(string key, WWW www)
 	{
-		// Once a new config has been stored, later items are ignored.
+		// Once a config has been read, stored or unchanged, later items are ignored.
 		if(_isBreakPackRequest || !_skipedContent)
 			return;
 
@@ -68,7 +68,7 @@ public class CPAppInfoLoader : DLCLoader
 			}
 			
 			// Saved only when its BundleId differs from the active config; an equal id means
-			// unchanged data and the update is skipped.
+			// unchanged data and the update is skipped. Either way the package ends here.
 			if(newConfig.BundleId != ctrl.appDataHolder.BundleId)
 			{
 				string cpFileName = ctrl.localNewCPConfigUri;
@@ -81,6 +81,7 @@ public class CPAppInfoLoader : DLCLoader
 			else
 			{
 				_skipedContent = true;
+				_isBreakPackRequest = true;
 			}
 		}catch{
 			if(requiredItem)

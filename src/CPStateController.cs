@@ -207,14 +207,15 @@ public class CPStateController : GlobalSingletonBehaviour<CPStateController>
     }
 
     /// <summary>
-    /// The apps of the language's sequence, in order, for the remote bundle loader.
+    /// The promoted apps of the language's sequence, in order, for the remote bundle loader.
     /// </summary>
     public List<AppBundleInfo> GetAppList(MageAppUILang lang)
     {
         List<AppBundleInfo> appList = new List<AppBundleInfo>();
         foreach (string appId in appDataHolder.GetSequenceApp(lang))
         {
-            appList.Add(new AppBundleInfo(appId));
+            if (appDataHolder.LoadingShortBundleIds.Contains(appId))
+                appList.Add(new AppBundleInfo(appId));
         }
         return appList;
     }

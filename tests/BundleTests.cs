@@ -53,6 +53,24 @@ public class BundleTests : TestHost
     }
 
     [Fact]
+    public void LanguageSwitchLoadsBundlesOfAppsWhoseFirstLanguageWaitsToRetry()
+    {
+        UseApps("p2a", "p2b", "p2c");
+        int failures = 0;
+        BundleDownloadEventHandler failed = args => failures++;
+        RuntimeBundleManager.GetInstance().DownloadFailed += failed;
+        MakeManager(2);
+        Assert.True(EngineLoop.RunUntil(() => failures == 2, 60f));
+        RuntimeBundleManager.GetInstance().DownloadFailed -= failed;
+
+        ServeBundles("p2a", "p2b", "p2c");
+        AppState.instance.currentLang = MageAppUILang.ru;
+
+        Assert.True(EngineLoop.RunUntil(() => GameObject.Find("p2a-banner-ru") != null, 60f));
+        Assert.NotNull(GameObject.Find("p2b-banner-ru"));
+    }
+
+    [Fact]
     public void ClearLangDataStopsRemainingAppsOfLanguage()
     {
         UseApps("c1a", "c1b", "c1c");

@@ -64,7 +64,7 @@ public class HelperTests : TestHost
     {
         Assert.Equal("appA", StringUtility.GetShortBundle("crosspromo-appA-icon-en"));
         Assert.Equal("appB", StringUtility.GetShortBundle("crosspromo-appB-banner-ru"));
-        Assert.StartsWith("azure_bundle_downloader_appB-banner", StringUtility.GetBundleLoaderName("crosspromo-appB-banner-ru"));
+        Assert.Equal("azure_bundle_downloader_appB-banner-ru", StringUtility.GetBundleLoaderName("crosspromo-appB-banner-ru"));
         Assert.Equal("appA-icon-ru", StringUtility.GetIconObjName("appA", MageAppUILang.ru));
         Assert.Equal("appA-banner-en", StringUtility.GetBannerObjName("appA", MageAppUILang.en));
     }

@@ -62,16 +62,20 @@ public class StateControllerTests : TestHost
         Assert.Equal(1, PlayerPrefs.GetInt("mg_CP31_ActiveUpdate", 0));
     }
 
-    [Fact]
-    public void RemoteAppConfigIsTakenBeforeCommonOne()
+    [Theory]
+    [InlineData("1.31.0.2", 1)]
+    [InlineData("1.31.0.1", 0)]
+    public void RemoteAppConfigIsTakenBeforeCommonOne(string appConfigId, int slot)
     {
-        Serve("content", "/cpHost/UI/CP/" + Application.platform + "/cp31a.json", NewConfig("1.31.0.2"));
+        Serve("content", "/cpHost/UI/CP/" + Application.platform + "/cp31a.json", NewConfig(appConfigId));
         Serve("content", "/UI/CP/" + Application.platform + "/cp31a.json", NewConfig("1.31.0.3"));
         ServeImages();
         CPStateController state = StartController();
 
-        Assert.True(EngineLoop.RunUntil(() => state.activeUpdate == 1, 60f));
-        Assert.Equal("1.31.0.2", state.appDataHolder.BundleId);
+        Assert.True(EngineLoop.RunUntil(() => state.activeUpdate == slot && reports.Count > 0, 60f));
+        EngineLoop.RunFor(30f);
+        Assert.Equal(slot, state.activeUpdate);
+        Assert.Equal(appConfigId, state.appDataHolder.BundleId);
     }
 
     [Fact]
@@ -120,10 +124,11 @@ public class StateControllerTests : TestHost
     {
         CPStateController state = StartWith(Config(
             "'appP': {'appId': 'com.p', 'appTp': 'paid'}, 'cpHost': {'appId': 'com.h', 'appTp': 'free'}, 'appA': {'appId': 'com.a', 'appTp': 'free'}, 'appN': {'appId': 'com.n', 'appTp': 'none'}",
-            "'appP', 'cpHost', 'appA', 'appN'"));
+            "'appP', 'cpHost', 'ghost', 'appA', 'appN'"));
 
         Assert.Equal(new[] { "appA", "appN" }, Ids(state));
         Assert.Equal(new[] { "appA", "appN", "appA_hot", "appA_shot" }, state.appDataHolder.LoadingShortBundleIds);
+        Assert.Equal(new[] { "appA", "appN" }, state.GetAppList(MageAppUILang.en).Select(app => app.appTag));
     }
 
     [Fact]

@@ -29,7 +29,8 @@ public static string GetShortBundle(string fullBundleName)
 
 public static string GetBundleLoaderName(string bundleName)
 {
-	return "azure_bundle_downloader_" + ShortBundleName(bundleName);
+	// The language ends the name, so an app's bundles of two languages get a loader each.
+	return "azure_bundle_downloader_" + ShortBundleName(bundleName) + "-" + GetLangFromBundleName(bundleName + ".unity3d");
 }
 
 public static string GetIconObjName(string appTag, MageAppUILang lang) 
