@@ -39,8 +39,12 @@ static class Program
             Run("the stamp shown", () => animator.GetCurrentAnimatorStateInfo(0).IsName("shownStamp"), 30f);
             Say("tap on the stamp");
             stamp.SendMessage("OnMouseUpAsButton");
-            Say("parental gate: the player answers yes");
-            AppState.instance.parentalGateSvc.Answer(true);
+            AnswerGate(false);
+            EngineLoop.RunFor(2f);
+            Say(GameObject.Find("CPUIView") == null ? "no CP view opened" : "the CP view opened");
+            Say("tap on the stamp");
+            stamp.SendMessage("OnMouseUpAsButton");
+            AnswerGate(true);
             Run("the CP view", () => GameObject.Find("CPUIView") != null, 5f);
             EngineLoop.Frame();
             GameObject view = GameObject.Find("CPUIView");
@@ -118,6 +122,28 @@ static class Program
             {
                 File.WriteAllText(Path.Combine(blobs, "crosspromo-" + appTag + "-icon-" + lang + ".unity3d"), appTag + ": MeshRenderer\n");
                 File.WriteAllText(Path.Combine(blobs, "crosspromo-" + appTag + "-banner-" + lang + ".unity3d"), appTag + ": MeshRenderer\n" + appTag + "/scale: MeshRenderer\n" + appTag + "/scale/cancel_button\n");
+            }
+        }
+    }
+
+    /// <summary>
+    /// The player at the parental gate: reads the question, adds it up and taps the answer that shows the
+    /// sum, or one that doesn't.
+    /// </summary>
+    static void AnswerGate(bool right)
+    {
+        GameObject gate = GameObject.Find("ParentalGate");
+        string question = gate.FindChild("question").GetComponent<TextMesh>().text;
+        string[] terms = question.Split(' ');
+        string sum = (int.Parse(terms[0]) + int.Parse(terms[2])).ToString();
+        foreach (MgParentalGateAnswerButton button in gate.GetComponentsInChildren<MgParentalGateAnswerButton>())
+        {
+            string answer = button.GetComponent<TextMesh>().text;
+            if ((answer == sum) == right)
+            {
+                Say("parental gate asks \"" + question + "\"; the player taps " + answer + (right ? ", the right answer" : ", a wrong answer"));
+                button.SendMessage("OnMouseUpAsButton");
+                return;
             }
         }
     }

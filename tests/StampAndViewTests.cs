@@ -29,7 +29,7 @@ public class StampAndViewTests : TestHost
         // After the config's parse: the bundled config lists free apps only.
         AppSettings.instance.appInfo.activeAppType = hostType;
         stamp.SendMessage("OnMouseUpAsButton");
-        AppState.instance.parentalGateSvc.Answer(true);
+        AnswerGate(true);
         Assert.True(EngineLoop.RunUntil(() => GameObject.Find("CPUIView") != null, 5f));
         EngineLoop.Frame();
         return GameObject.Find("CPUIView");
@@ -38,10 +38,22 @@ public class StampAndViewTests : TestHost
     static void AssertTapOpensNothing(CPStampController stamp)
     {
         stamp.SendMessage("OnMouseUpAsButton");
-        AppState.instance.parentalGateSvc.Answer(true);
         EngineLoop.RunFor(2f);
+        Assert.Null(GameObject.Find("ParentalGate"));
         Assert.Null(GameObject.Find("CPUIView"));
         Assert.Empty(Analytics.sentEvents);
+    }
+
+    // The player at the parental gate: adds up the question's two numbers and taps the one answer showing
+    // the sum, or a wrong one.
+    static void AnswerGate(bool right)
+    {
+        GameObject gate = GameObject.Find("ParentalGate");
+        string[] terms = gate.FindChild("question").GetComponent<TextMesh>().text.Split(' ');
+        string sum = (int.Parse(terms[0]) + int.Parse(terms[2])).ToString();
+        TextMesh[] answers = gate.GetComponentsInChildren<MgParentalGateAnswerButton>().Select(b => b.GetComponent<TextMesh>()).ToArray();
+        Assert.Single(answers, a => a.text == sum);
+        answers.First(a => (a.text == sum) == right).SendMessage("OnMouseUpAsButton");
     }
 
     static Texture IconOf(Component stamp)
@@ -105,13 +117,16 @@ public class StampAndViewTests : TestHost
     public void StampTapOpensViewAfterGateYes()
     {
         GameObject main = new GameObject("MainObjects");
+        GameObject container = new GameObject("UIContainer");
         CPStampController stamp = StampShown(main);
         stamp.SendMessage("OnMouseUpAsButton");
         EngineLoop.RunFor(2f);
         Assert.Null(GameObject.Find("CPUIView"));
+        Assert.Same(container.transform, GameObject.Find("ParentalGate").transform.parent);
 
-        AppState.instance.parentalGateSvc.Answer(true);
+        AnswerGate(true);
         EngineLoop.RunFor(1f);
+        Assert.Null(GameObject.Find("ParentalGate"));
         Assert.NotNull(GameObject.Find("CPUIView"));
         Assert.False(main.activeSelf);
         Assert.Equal(MageAppUIViewMode.CPView, AppState.instance.uiViewMode);
@@ -126,7 +141,7 @@ public class StampAndViewTests : TestHost
         EngineLoop.RunFor(1f);
         Assert.Empty(Application.openedUrls);
 
-        AppState.instance.parentalGateSvc.Answer(true);
+        AnswerGate(true);
         EngineLoop.RunFor(1f);
         Assert.Equal(new[] { "https://play.google.com/store/apps/developer?id=RENNOVIA" }, Application.openedUrls);
         Assert.Null(GameObject.Find("CPUIView"));
@@ -174,7 +189,7 @@ public class StampAndViewTests : TestHost
         Assert.Equal(new[] { "touchHot" }, EventActions("CPUIViewManager"));
         Assert.Empty(Application.openedUrls);
 
-        AppState.instance.parentalGateSvc.Answer(true);
+        AnswerGate(true);
         Assert.Equal(new[] { "touchHot", "openHot" }, EventActions("CPUIViewManager"));
         Assert.Equal(new[] { appAStore }, Application.openedUrls);
     }
@@ -190,7 +205,7 @@ public class StampAndViewTests : TestHost
         EngineLoop.RunFor(1f);
         Assert.NotNull(GameObject.Find("CPUIView"));
 
-        AppState.instance.parentalGateSvc.Answer(false);
+        GameObject.Find("ParentalGate").FindChild("close").SendMessage("OnMouseUpAsButton");
         EngineLoop.RunFor(1f);
         Assert.Null(GameObject.Find("CPUIView"));
         Assert.False(AppState.instance.isShowUIView);
@@ -294,8 +309,9 @@ public class StampAndViewTests : TestHost
         stamp.SendMessage("OnMouseUpAsButton");
         Assert.False(stamp.GetComponent<Animator>().enabled);
 
-        AppState.instance.parentalGateSvc.Answer(false);
+        AnswerGate(false);
         EngineLoop.RunFor(1f);
+        Assert.Null(GameObject.Find("ParentalGate"));
         Assert.Equal(1, cancels);
         Assert.True(stamp.GetComponent<Animator>().enabled);
         Assert.Null(GameObject.Find("CPUIView"));
@@ -317,7 +333,7 @@ public class StampAndViewTests : TestHost
     {
         Screen.SetResolution(768, 1024, true);
         StampShown().SendMessage("OnMouseUpAsButton");
-        AppState.instance.parentalGateSvc.Answer(true);
+        AnswerGate(true);
         EngineLoop.RunFor(1f);
         Assert.NotNull(GameObject.Find("CPUIView_P"));
         Assert.Null(GameObject.Find("CPUIView"));

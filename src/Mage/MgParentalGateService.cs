@@ -1,7 +1,9 @@
 using System;
+using UnityEngine;
 
 /// <summary>
-/// The parental gate: a request waits until the gate's view answers it; only that answer lets it pass.
+/// The parental gate: a request shows the gate's view under the UI container and waits until the view answers
+/// it; only that answer lets it pass.
 /// </summary>
 public class MgParentalGateService
 {
@@ -14,6 +16,12 @@ public class MgParentalGateService
         _onSuccess = onSuccess;
         _onReject = onReject;
         _isPending = true;
+
+        GameObject prefab = Resources.Load<GameObject>(MgParentalGateView.prefabPath);
+        GameObject view = UnityEngine.Object.Instantiate(prefab);
+        view.name = prefab.name;
+        GameObject container = AppState.instance.uiContainer;
+        if (container != null) view.transform.parent = container.transform;
     }
 
     /// <summary>
