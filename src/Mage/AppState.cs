@@ -45,7 +45,7 @@ public class AppState : GlobalSingletonBehaviour<AppState>
     }
 
     /// <summary>
-    /// The scene's UI root, the object named UIContainer unless one is set.
+    /// The scene's UI root, the object named UIContainer.
     /// </summary>
     public GameObject uiContainer
     {
@@ -54,7 +54,6 @@ public class AppState : GlobalSingletonBehaviour<AppState>
             if (_uiContainer == null) _uiContainer = GameObject.Find("UIContainer");
             return _uiContainer;
         }
-        set { _uiContainer = value; }
     }
 }
 

@@ -19,7 +19,6 @@ public class DLCLoader : MonoBehaviour
 
     public enum ActionState
     {
-        None,
         Complete,
         Abort,
         AfterDone = Complete,

@@ -6,15 +6,8 @@ public enum MageAppUILang
     en = 1,
     ru = 2,
     de = 3,
-    fr = 4,
-    es = 5,
-    it = 6,
-    pt = 7,
-    ja = 8,
     zh = 9,
     ko = 10,
-    ar = 11,
-    tr = 12
 }
 
 public enum MageAppType

@@ -104,21 +104,9 @@ public class JSONObject
         return result;
     }
 
-    private static JSONObject Create(long val)
-    {
-        JSONObject result = new JSONObject(Type.NUMBER);
-        result.i = val;
-        result.n = val;
-        result._isInteger = true;
-        return result;
-    }
-
     public bool IsNull { get { return type == Type.NULL; } }
     public bool IsObject { get { return type == Type.OBJECT; } }
-    public bool IsArray { get { return type == Type.ARRAY; } }
-    public bool IsString { get { return type == Type.STRING; } }
     public bool IsNumber { get { return type == Type.NUMBER; } }
-    public bool IsBool { get { return type == Type.BOOL; } }
 
     public JSONObject this[string name]
     {
@@ -177,11 +165,6 @@ public class JSONObject
     public void AddField(string name, float value)
     {
         AddField(name, Create(value));
-    }
-
-    public void AddField(string name, int value)
-    {
-        AddField(name, Create((long)value));
     }
 
     public void SetField(string name, JSONObject value)

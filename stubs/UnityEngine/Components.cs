@@ -17,26 +17,20 @@ namespace UnityEngine
         public override string name
         {
             get { return _gameObject.name; }
-            set { _gameObject.name = value; }
         }
 
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
 
-        public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
-
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentsInChildren<T>(includeInactive);
 
         public void SendMessage(string methodName) => _gameObject.SendMessage(methodName);
-
-        public void SendMessage(string methodName, object value) => _gameObject.SendMessage(methodName, value);
     }
 
-    // Rotation is stored only: with identity rotation, world = parent.position + Scale(parent.lossyScale, local).
+    // Rotation is not kept (only identity is set): world = parent.position + Scale(parent.lossyScale, local).
     public class Transform : Component
     {
         [SerializeField] private Vector3 _localPosition;
         [SerializeField] private Vector3 _localScale = Vector3.one;
-        [SerializeField] private Quaternion _localRotation = Quaternion.identity;
         internal Transform _parent;
         internal readonly List<Transform> _children = new List<Transform>();
 
@@ -58,8 +52,7 @@ namespace UnityEngine
 
         public Quaternion localRotation
         {
-            get { return _localRotation; }
-            set { _localRotation = value; }
+            set { }
         }
 
         public Vector3 position
@@ -139,8 +132,6 @@ namespace UnityEngine
                 }
             }
         }
-
-        public bool isActiveAndEnabled => _enabled && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -151,25 +142,6 @@ namespace UnityEngine
         private bool _startQueued;
 
         public Coroutine StartCoroutine(IEnumerator routine) => EngineLoop.StartCoroutine(this, routine);
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine coroutine in EngineLoop._coroutines)
-            {
-                if (ReferenceEquals(coroutine._owner, this) && ReferenceEquals(coroutine._routine, routine))
-                {
-                    coroutine._done = true;
-                }
-            }
-        }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null)
-            {
-                routine._done = true;
-            }
-        }
 
         public void StopAllCoroutines()
         {
@@ -237,13 +209,6 @@ namespace UnityEngine
     {
         internal static readonly List<ScriptableObject> _live = new List<ScriptableObject>();
 
-        public static T CreateInstance<T>() where T : ScriptableObject
-        {
-            var instance = (T)Activator.CreateInstance(typeof(T), true);
-            instance.Register();
-            return instance;
-        }
-
         internal void Register()
         {
             _live.Add(this);
@@ -251,22 +216,22 @@ namespace UnityEngine
         }
     }
 
-    // Engine messages: parameterless (or one-argument) methods found by name, any visibility, most derived first.
+    // Engine messages: parameterless methods found by name, any visibility, most derived first.
     internal static class Messages
     {
         private const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-        private static readonly Dictionary<(Type, string, int), MethodInfo> _cache = new Dictionary<(Type, string, int), MethodInfo>();
+        private static readonly Dictionary<(Type, string), MethodInfo> _cache = new Dictionary<(Type, string), MethodInfo>();
 
-        internal static MethodInfo Find(Type type, string name, int argCount)
+        private static MethodInfo Find(Type type, string name)
         {
-            var key = (type, name, argCount);
+            var key = (type, name);
             if (!_cache.TryGetValue(key, out MethodInfo found))
             {
                 for (Type current = type; current != null && found == null; current = current.BaseType)
                 {
                     foreach (MethodInfo method in current.GetMethods(Flags))
                     {
-                        if (method.Name == name && !method.IsGenericMethodDefinition && method.GetParameters().Length == argCount)
+                        if (method.Name == name && !method.IsGenericMethodDefinition && method.GetParameters().Length == 0)
                         {
                             found = method;
                             break;
@@ -278,30 +243,16 @@ namespace UnityEngine
             return found;
         }
 
-        internal static object Send(Object target, string name) => Call(target, Find(target.GetType(), name, 0), null);
-
-        internal static void Send(Object target, string name, bool hasValue, object value)
+        internal static object Send(Object target, string name)
         {
-            MethodInfo method = hasValue ? Find(target.GetType(), name, 1) : null;
-            if (method != null)
-            {
-                Call(target, method, new[] { value });
-            }
-            else
-            {
-                Send(target, name);
-            }
-        }
-
-        private static object Call(Object target, MethodInfo method, object[] args)
-        {
+            MethodInfo method = Find(target.GetType(), name);
             if (method == null)
             {
                 return null;
             }
             try
             {
-                return method.Invoke(target, args);
+                return method.Invoke(target, null);
             }
             catch (Exception e)
             {

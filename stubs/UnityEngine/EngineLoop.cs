@@ -191,8 +191,6 @@ namespace UnityEngine
         public static float realtimeSinceStartup => (float)EngineLoop._time;
 
         public static float deltaTime => EngineLoop.deltaTime;
-
-        public static int frameCount => EngineLoop._frameCount;
     }
 
     // Host API, not Unity: stands in for the device's native "is this app installed" query.
@@ -210,7 +208,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour _owner;
-        internal readonly IEnumerator _routine;
         internal bool _done;
         internal object _wait;
         internal int _lastFrame;
@@ -220,7 +217,6 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             _owner = owner;
-            _routine = routine;
             _stack.Push(routine);
         }
 
@@ -233,10 +229,6 @@ namespace UnityEngine
             if (_wait is AsyncOperation operation)
             {
                 return operation.isDone;
-            }
-            if (_wait is Coroutine other)
-            {
-                return other._done;
             }
             return true;
         }

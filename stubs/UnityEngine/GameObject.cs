@@ -15,10 +15,6 @@ namespace UnityEngine
         internal bool _keepOnLoad;
         private readonly Transform _transform;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name) : this(name, false)
         {
         }
@@ -101,18 +97,6 @@ namespace UnityEngine
             return default(T);
         }
 
-        public Component GetComponent(Type type)
-        {
-            foreach (Component component in _components)
-            {
-                if (type.IsInstanceOfType(component))
-                {
-                    return component;
-                }
-            }
-            return null;
-        }
-
         public T[] GetComponents<T>()
         {
             var result = new List<T>();
@@ -148,21 +132,16 @@ namespace UnityEngine
 
         public void SendMessage(string methodName)
         {
-            Send(methodName, false, null);
+            Send(methodName);
         }
 
-        public void SendMessage(string methodName, object value)
-        {
-            Send(methodName, true, value);
-        }
-
-        private void Send(string methodName, bool hasValue, object value)
+        private void Send(string methodName)
         {
             foreach (Component component in _components.ToArray())
             {
                 if (component is MonoBehaviour behaviour)
                 {
-                    Messages.Send(behaviour, methodName, hasValue, value);
+                    Messages.Send(behaviour, methodName);
                 }
             }
         }

@@ -33,10 +33,6 @@ namespace UnityEngine
             this.z = z;
         }
 
-        public Vector3(float x, float y) : this(x, y, 0f)
-        {
-        }
-
         public static Vector3 zero => new Vector3(0f, 0f, 0f);
 
         public static Vector3 one => new Vector3(1f, 1f, 1f);
@@ -56,19 +52,6 @@ namespace UnityEngine
 
         public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
 
-        public static Vector3 operator *(float d, Vector3 a) => a * d;
-
-        public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
-
-        // As in Unity: equal when closer than 1e-5.
-        public static bool operator ==(Vector3 a, Vector3 b)
-        {
-            Vector3 d = a - b;
-            return d.x * d.x + d.y * d.y + d.z * d.z < 1e-10f;
-        }
-
-        public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
-
         public override bool Equals(object other) => other is Vector3 v && x == v.x && y == v.y && z == v.z;
 
         public override int GetHashCode() => HashCode.Combine(x, y, z);
@@ -78,17 +61,8 @@ namespace UnityEngine
 
     public struct Quaternion
     {
-        public float x;
-        public float y;
-        public float z;
-        public float w;
-
         public Quaternion(float x, float y, float z, float w)
         {
-            this.x = x;
-            this.y = y;
-            this.z = z;
-            this.w = w;
         }
 
         public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
@@ -96,20 +70,12 @@ namespace UnityEngine
 
     public struct Color
     {
-        public float r;
-        public float g;
-        public float b;
         public float a;
 
         public Color(float r, float g, float b, float a)
         {
-            this.r = r;
-            this.g = g;
-            this.b = b;
             this.a = a;
         }
-
-        public static Color black => new Color(0f, 0f, 0f, 1f);
 
         public static Color clear => new Color(0f, 0f, 0f, 0f);
     }
@@ -128,19 +94,11 @@ namespace UnityEngine
         public Vector3 center
         {
             get { return _center; }
-            set { _center = value; }
         }
 
         public Vector3 size
         {
             get { return _extents * 2f; }
-            set { _extents = value * 0.5f; }
-        }
-
-        public Vector3 extents
-        {
-            get { return _extents; }
-            set { _extents = value; }
         }
 
         public Vector3 min => _center - _extents;
@@ -169,16 +127,6 @@ namespace UnityEngine
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
 
         public static float Abs(float f) => Math.Abs(f);
-
-        public static int Abs(int value) => Math.Abs(value);
-
-        public static float Min(float a, float b) => a < b ? a : b;
-
-        public static int Min(int a, int b) => a < b ? a : b;
-
-        public static float Max(float a, float b) => a > b ? a : b;
-
-        public static int Max(int a, int b) => a > b ? a : b;
     }
 
     public static class Random

@@ -52,10 +52,6 @@ namespace UnityEngine
 
         public static void SetString(string key, string value) => Values[key] = value;
 
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-
-        public static void DeleteAll() => Values.Clear();
-
         public static void Save()
         {
             Dictionary<string, object> values = Values;
@@ -96,21 +92,15 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public class HeaderAttribute : Attribute
     {
-        public readonly string header;
-
         public HeaderAttribute(string header)
         {
-            this.header = header;
         }
     }
 
     public class TooltipAttribute : Attribute
     {
-        public readonly string tooltip;
-
         public TooltipAttribute(string tooltip)
         {
-            this.tooltip = tooltip;
         }
     }
 
@@ -120,16 +110,6 @@ namespace UnityEngine
 
     public sealed class HideInInspector : Attribute
     {
-    }
-
-    public sealed class RequireComponent : Attribute
-    {
-        public Type m_Type0;
-
-        public RequireComponent(Type requiredComponent)
-        {
-            m_Type0 = requiredComponent;
-        }
     }
 }
 
@@ -168,8 +148,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public int buildIndex { get; }
-
-        public string name => "Scene" + buildIndex;
     }
 
     public static class SceneManager

@@ -11,7 +11,7 @@ using UnityEngine.Networking;
 
 namespace UnityEngine.Networking
 {
-    // Real HTTP (or file://) on a background task; the main thread only reads the volatile results.
+    // Real HTTP on a background task; the main thread only reads the volatile results.
     public class UnityWebRequest
     {
         private static readonly HttpClient _client = new HttpClient();
@@ -29,9 +29,9 @@ namespace UnityEngine.Networking
             this.method = method;
         }
 
-        public string url { get; set; }
+        public string url { get; }
 
-        public string method { get; set; }
+        public string method { get; }
 
         public DownloadHandler downloadHandler { get; set; }
 
@@ -52,11 +52,10 @@ namespace UnityEngine.Networking
 
         public Dictionary<string, string> GetResponseHeaders() => _responseHeaders;
 
-        public UnityWebRequestAsyncOperation SendWebRequest()
+        public void SendWebRequest()
         {
             Interlocked.Increment(ref EngineLoop._requestsInFlight);
             Task.Run(Download);
-            return new UnityWebRequestAsyncOperation(this);
         }
 
         private async Task Download()
@@ -66,54 +65,45 @@ namespace UnityEngine.Networking
             {
                 var uri = new Uri(url);
                 byte[] body;
-                if (uri.IsFile)
+                using (var request = new HttpRequestMessage(new HttpMethod(method), uri))
                 {
-                    body = await File.ReadAllBytesAsync(uri.LocalPath);
-                    Interlocked.Add(ref _downloadedBytes, body.Length);
-                    _responseHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) { ["Content-Length"] = body.Length.ToString() };
-                }
-                else
-                {
-                    using (var request = new HttpRequestMessage(new HttpMethod(method), uri))
+                    foreach (KeyValuePair<string, string> header in _requestHeaders)
                     {
-                        foreach (KeyValuePair<string, string> header in _requestHeaders)
+                        request.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                    }
+                    using (HttpResponseMessage response = await _client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead))
+                    {
+                        _responseCode = (int)response.StatusCode;
+                        var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                        foreach (KeyValuePair<string, IEnumerable<string>> header in response.Headers.Concat(response.Content.Headers))
                         {
-                            request.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                            headers[header.Key] = string.Join(", ", header.Value);
                         }
-                        using (HttpResponseMessage response = await _client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead))
+                        if (headers.ContainsKey("Content-Length"))
                         {
-                            _responseCode = (int)response.StatusCode;
-                            var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                            foreach (KeyValuePair<string, IEnumerable<string>> header in response.Headers.Concat(response.Content.Headers))
+                            _responseHeaders = headers;
+                        }
+                        var buffer = new MemoryStream();
+                        using (Stream stream = await response.Content.ReadAsStreamAsync())
+                        {
+                            var chunk = new byte[16384];
+                            int read;
+                            while ((read = await stream.ReadAsync(chunk, 0, chunk.Length)) > 0)
                             {
-                                headers[header.Key] = string.Join(", ", header.Value);
+                                buffer.Write(chunk, 0, read);
+                                Interlocked.Add(ref _downloadedBytes, read);
                             }
-                            if (headers.ContainsKey("Content-Length"))
-                            {
-                                _responseHeaders = headers;
-                            }
-                            var buffer = new MemoryStream();
-                            using (Stream stream = await response.Content.ReadAsStreamAsync())
-                            {
-                                var chunk = new byte[16384];
-                                int read;
-                                while ((read = await stream.ReadAsync(chunk, 0, chunk.Length)) > 0)
-                                {
-                                    buffer.Write(chunk, 0, read);
-                                    Interlocked.Add(ref _downloadedBytes, read);
-                                }
-                            }
-                            body = buffer.ToArray();
-                            if (_responseHeaders == null)
-                            {
-                                headers["Content-Length"] = body.Length.ToString();
-                                _responseHeaders = headers;
-                            }
-                            if (_responseCode >= 400)
-                            {
-                                _error = "HTTP/1.1 " + _responseCode + " " + response.ReasonPhrase;
-                                return;
-                            }
+                        }
+                        body = buffer.ToArray();
+                        if (_responseHeaders == null)
+                        {
+                            headers["Content-Length"] = body.Length.ToString();
+                            _responseHeaders = headers;
+                        }
+                        if (_responseCode >= 400)
+                        {
+                            _error = "HTTP/1.1 " + _responseCode + " " + response.ReasonPhrase;
+                            return;
                         }
                     }
                 }
@@ -135,18 +125,6 @@ namespace UnityEngine.Networking
         }
     }
 
-    public class UnityWebRequestAsyncOperation : AsyncOperation
-    {
-        private readonly UnityWebRequest _request;
-
-        internal UnityWebRequestAsyncOperation(UnityWebRequest request)
-        {
-            _request = request;
-        }
-
-        internal override bool IsDone() => _request.isDone;
-    }
-
     public class DownloadHandler
     {
         private volatile byte[] _data;
@@ -158,8 +136,6 @@ namespace UnityEngine.Networking
         public byte[] data => _data;
 
         public string text => _data == null ? "" : Encoding.UTF8.GetString(_data);
-
-        public bool isDone => _data != null;
 
         internal void Receive(byte[] body)
         {
@@ -255,53 +231,35 @@ namespace UnityEngine
             _request.SendWebRequest();
         }
 
-        public string url => _request.url;
-
-        public bool isDone => _request.isDone;
-
         public string error => _request.error;
 
         public byte[] bytes => _request.downloadHandler.data ?? new byte[0];
-
-        public string text => _request.downloadHandler.text;
 
         public override bool keepWaiting => !_request.isDone;
     }
 
     public struct Hash128
     {
-        private readonly uint _u0;
-        private readonly uint _u1;
-        private readonly uint _u2;
-        private readonly uint _u3;
-
         public Hash128(uint u32_0, uint u32_1, uint u32_2, uint u32_3)
         {
-            _u0 = u32_0;
-            _u1 = u32_1;
-            _u2 = u32_2;
-            _u3 = u32_3;
         }
     }
 
     public static class Caching
     {
-        internal static int _expirationDelay = 150 * 24 * 60 * 60;
-
         public static int cacheCount => 1;
 
         public static Cache GetCacheAt(int cacheIndex) => new Cache();
     }
 
-    // A handle on the single cache: the setting lives in Caching, as Unity's handle refers to the engine's cache.
+    // A handle on the single cache.
     public struct Cache
     {
         public bool valid => true;
 
         public int expirationDelay
         {
-            get { return Caching._expirationDelay; }
-            set { Caching._expirationDelay = value; }
+            set { }
         }
     }
 }

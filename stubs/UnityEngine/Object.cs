@@ -184,10 +184,6 @@ namespace UnityEngine
             }
             else if (obj is Component component)
             {
-                if (component is Transform)
-                {
-                    return;
-                }
                 if (component is MonoBehaviour behaviour)
                 {
                     behaviour.SendDisableAndDestroy();
@@ -202,20 +198,11 @@ namespace UnityEngine
                 ScriptableObject._live.Remove(scriptable);
                 scriptable._dead = true;
             }
-            else
-            {
-                obj._dead = true;
-            }
         }
 
         public static void DontDestroyOnLoad(Object target)
         {
-            Component component = target as Component;
-            GameObject gameObject = component is null ? target as GameObject : component.gameObject;
-            if (gameObject)
-            {
-                gameObject.transform.Root.gameObject._keepOnLoad = true;
-            }
+            ((GameObject)target).transform.Root.gameObject._keepOnLoad = true;
         }
 
         public static T FindObjectOfType<T>() where T : Object

@@ -20,7 +20,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float orthographicSize = 5f;
-        public bool orthographic = true;
 
         public static Camera main
         {
@@ -59,7 +58,6 @@ namespace UnityEngine
         public Material material
         {
             get { return _material ?? (_material = new Material()); }
-            set { _material = value; }
         }
 
         public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
@@ -122,11 +120,6 @@ namespace UnityEngine
         public void SetTrigger(string name)
         {
             _triggers.Add(name);
-        }
-
-        public void ResetTrigger(string name)
-        {
-            _triggers.Remove(name);
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)

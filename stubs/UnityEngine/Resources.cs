@@ -11,36 +11,28 @@ namespace UnityEngine
 {
     public enum RuntimePlatform
     {
-        OSXEditor,
         OSXPlayer,
         WindowsPlayer,
-        WindowsEditor,
         IPhonePlayer,
-        Android,
-        LinuxPlayer,
-        LinuxEditor,
-        WebGLPlayer
+        Android
     }
 
     public enum NetworkReachability
     {
         NotReachable,
-        ReachableViaCarrierDataNetwork,
         ReachableViaLocalAreaNetwork
     }
 
-    // Unity's paths are read-only; the setters are the stand-in's way for a host or test to choose them.
+    // Unity's paths are read-only; the setter of persistentDataPath is the stand-in's way for a host or test to choose it.
     public static class Application
     {
         public static readonly List<string> openedUrls = new List<string>();
-        private static string _dataPath;
         private static string _persistentDataPath;
         private static bool _persistentCreated;
 
         public static string dataPath
         {
-            get { return _dataPath ?? AppContext.BaseDirectory.TrimEnd('/', '\\'); }
-            set { _dataPath = value; }
+            get { return AppContext.BaseDirectory.TrimEnd('/', '\\'); }
         }
 
         public static string persistentDataPath
@@ -64,7 +56,7 @@ namespace UnityEngine
 
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
 
-        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
+        public static NetworkReachability internetReachability { get; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
         public static void OpenURL(string url)
         {
@@ -75,7 +67,7 @@ namespace UnityEngine
 
     public static class Resources
     {
-        private static readonly string[] _extensions = { ".json", ".txt", ".xml", ".bytes", ".png", ".prefab", ".asset" };
+        private static readonly string[] _extensions = { ".json", ".xml", ".png", ".prefab", ".asset" };
         private static readonly Dictionary<(string, Type), Object> _cache = new Dictionary<(string, Type), Object>();
         private static readonly JsonSerializerOptions _json = new JsonSerializerOptions
         {
@@ -182,7 +174,7 @@ namespace UnityEngine
             foreach (string rawLine in text.Split('\n'))
             {
                 string line = rawLine.Trim();
-                if (line.Length == 0 || line[0] == '#')
+                if (line.Length == 0)
                 {
                     continue;
                 }
@@ -283,8 +275,6 @@ namespace UnityEngine
     public class Texture : Object
     {
         public int width { get; internal set; }
-
-        public int height { get; internal set; }
     }
 
     public class Texture2D : Texture
@@ -294,7 +284,6 @@ namespace UnityEngine
         public Texture2D(int width, int height)
         {
             this.width = width;
-            this.height = height;
         }
 
         public static Texture2D blackTexture => _black ?? (_black = new Texture2D(4, 4));
@@ -315,7 +304,6 @@ namespace UnityEngine
                 }
             }
             width = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
-            height = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
             return true;
         }
     }
