@@ -132,11 +132,6 @@ namespace UnityEngine
 
         public void SendMessage(string methodName)
         {
-            Send(methodName);
-        }
-
-        private void Send(string methodName)
-        {
             foreach (Component component in _components.ToArray())
             {
                 if (component is MonoBehaviour behaviour)
