@@ -52,7 +52,10 @@ namespace UnityEngine
             }
             _pendingDestroy.Clear();
             _time += deltaTime;
-            if (Volatile.Read(ref _requestsInFlight) > 0)
+            // While downloads run, a frame lasts until they end or deltaTime has passed in real time, so
+            // simulated time does not run ahead of them on a slow machine.
+            DateTime frameEnd = DateTime.UtcNow.AddSeconds(deltaTime);
+            while (Volatile.Read(ref _requestsInFlight) > 0 && DateTime.UtcNow < frameEnd)
             {
                 Thread.Sleep(1);
             }
