@@ -354,9 +354,13 @@ public class CP31AppDataHolder
 				return false;
 			
 			_cfgInfo = CP31CfgInfo.FromJSON(info);
-			// Only a positive parsedCode counts as a valid cfgInfo.
+			// Only a positive parsedCode counts as a valid cfgInfo; an invalid one is not kept, so a
+			// reparse checks it again.
 			if(_cfgInfo.parsedCode <= 0)
+			{
+				_cfgInfo = null;
 				return false;
+			}
 		}
 		
 		info = null;
@@ -486,7 +490,13 @@ public class CP31AppDataHolder
 		else
 			_bundleId = unknownBundleId;
 		
-		var result = ParserRawJson();
+		bool result;
+		try{
+			result = ParserRawJson();
+		}catch{
+			_bundleId = lastBundleId;
+			throw;
+		}
 		
 		if(result)
 			PrepareAppInfoToLoadList();

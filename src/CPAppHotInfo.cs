@@ -42,6 +42,8 @@ public class CPAppHotInfo : ButtonWidget
         GameObject descTextApp = this.gameObject.FindChild("textDescript");
 
         hotIconApp.SetActive(true);
+        if (hotIconApp.transform.parent)
+            hotIconApp.transform.parent.gameObject.SetActive(true);
 
         
         CP31AppDataHolder _holder = this._cpState.appDataHolder;
@@ -96,7 +98,10 @@ public class CPAppHotInfo : ButtonWidget
                     _texture = this._cpState.SmartLoadImage(_item.screenshot);
 
                     if (_texture != Texture2D.blackTexture)
+                    {
+                        gos.SetActive(true);
                         gos.GetComponent<Renderer>().material.mainTexture = _texture;
+                    }
                     else
                     {
                         gos.SetActive(false);

@@ -253,7 +253,7 @@ public class CPStampController : ButtonWidget
                 }
             }
             else
-                this._iconCache.Add(_bundle, _texture);
+                this._iconCache[_bundle] = _texture;
         }
 
         if (this._goIconRenderer != null && _texture != null)

@@ -140,7 +140,7 @@ public class CPStateController : GlobalSingletonBehaviour<CPStateController>
                     PlayerPrefs.Save();
                 }
             }
-            else Debug.LogError("cpActiveUpdate is bad " + _activeUpdate);
+            else Debug.LogError("cpActiveUpdate is bad " + value);
         }
     }
 

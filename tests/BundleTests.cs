@@ -53,6 +53,18 @@ public class BundleTests : TestHost
     }
 
     [Fact]
+    public void BundleWithoutAppAssetReleasesQueue()
+    {
+        UseApps("w1a", "w1b", "w1c");
+        ServeBundles("w1b");
+        Serve("blobs", "/app-communication/release/w1a/crosspromo-w1a-icon-en.unity3d", "other: MeshRenderer\n");
+        MakeManager(2);
+
+        Assert.True(EngineLoop.RunUntil(() => GameObject.Find("w1b-banner-en") != null, 60f));
+        Assert.Null(GameObject.Find("w1a-icon-en"));
+    }
+
+    [Fact]
     public void LanguageSwitchLoadsBundlesOfAppsWhoseFirstLanguageWaitsToRetry()
     {
         UseApps("p2a", "p2b", "p2c");
@@ -131,11 +143,12 @@ public class BundleTests : TestHost
         BundleDownloadEventHandler completed = args => events.Add(args.bundleName);
         manager.DownloadCompleted += completed;
         manager.GetAssetBundleWithCallback(name, args => calls.Add(args.bundleName));
-        EngineLoop.RunUntil(() => calls.Count > 0, 60f);
+        manager.GetAssetBundleWithCallback(name, args => calls.Add("also " + args.bundleName));
+        EngineLoop.RunUntil(() => calls.Count > 1, 60f);
         manager.GetAssetBundleWithCallback(name, args => calls.Add(args.message));
         manager.DownloadCompleted -= completed;
 
-        Assert.Equal(new[] { name, "Downloaded from RAM" }, calls);
+        Assert.Equal(new[] { name, "also " + name, "Downloaded from RAM" }, calls);
         Assert.Empty(events);
     }
 

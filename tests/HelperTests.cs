@@ -38,6 +38,7 @@ public class HelperTests : TestHost
         var query = new Dictionary<string, string> { { "comp", "list" }, { "n", "2" } };
         Assert.Equal("http://h/c/b?comp=list&n=2", UrlHelper.BuildQuery("http://h", query, "c/b"));
         Assert.Equal("http://h/c/b", UrlHelper.BuildQuery("http://h/", (Dictionary<string, string>)null, "c/b"));
+        Assert.Equal("http://h/c/d/b", UrlHelper.BuildQuery("http://h", string.Empty, "c", "d/", "b"));
     }
 
     [Fact]
@@ -73,6 +74,7 @@ public class HelperTests : TestHost
     public void LangFromBundleNameNeedsExtensionAndKnownLang()
     {
         Assert.Equal(MageAppUILang.ru, StringUtility.GetLangFromBundleName("crosspromo-appA-icon-ru.unity3d"));
+        Assert.Equal(MageAppUILang.ru, StringUtility.GetLangFromBundleName("http://h/crosspromo-appA-icon-ru.unity3d?v=2-1"));
         Assert.Equal(MageAppUILang.none, StringUtility.GetLangFromBundleName("crosspromo-appA-icon-ru"));
         Assert.Equal(MageAppUILang.none, StringUtility.GetLangFromBundleName("crosspromo-appA-icon-xx.unity3d"));
     }

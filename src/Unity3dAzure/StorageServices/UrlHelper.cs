@@ -50,16 +50,14 @@ namespace Unity3dAzure.StorageServices
 
             }
 
+            // Segments are joined by one slash each; the last one keeps its own ending.
             foreach (var path in paths)
             {
-                if (!path.EndsWith("/"))
+                if (builder[builder.Length - 1] != '/')
                 {
-                    builder.Append(path);
+                    builder.Append("/");
                 }
-                else
-                {
-                    builder.Append(path + "/");
-                }
+                builder.Append(path);
             }
             builder.Append(queryString);
 

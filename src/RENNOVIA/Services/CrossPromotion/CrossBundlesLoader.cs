@@ -188,8 +188,8 @@ _bundleLoader.GetAssetBundleWithCallback(appData.GetBannerAssetBundleName(lang),
 
 private IEnumerator LoadItemAsync(MageAppUILang lang, AppBundleInfo appData, AssetBundle bundle, System.Action<MageAppUILang, AppBundleInfo, GameObject, PromoIconBehaviour> callback, PromoIconBehaviour iconCtrlComp = null)
 {   
-// With a null bundle or a missing asset, no callback runs and the busy flag stays set until
-// OnDownloadFailed resets it.
+// With a null bundle no callback runs and the busy flag stays set until OnDownloadFailed resets
+// it; a bundle without the app's asset resets it here.
 if (bundle != null)
 {
     AssetBundleRequest request = bundle.LoadAssetAsync<GameObject>(appData.appTag);
@@ -212,6 +212,10 @@ if (bundle != null)
                 callback(lang, appData, newObject, iconCtrlComp);
             }
         }
+    }
+    else if (_requestedLangsLoaderState.ContainsKey(lang))
+    {
+        _requestedLangsLoaderState[lang] = false;
     }
 }
 }

@@ -182,19 +182,19 @@ namespace RENNOVIA.Services.CrossPromotion
                     BundleDownloadEventArgs args
                     )
         {
-            // Calls only the first callback queued for the name and removes it. Other callbacks
-            // for the same name stay queued.
-            if (_callbacks.Any(call => call.bundleName == bundleName))
+            // Calls every callback queued for the name, in the order queued, and removes each.
+            var called = false;
+            while (_callbacks.Any(call => call.bundleName == bundleName))
             {
                 CompletionJobInfo jobInfo = _callbacks.Find(call => call.bundleName == bundleName);
                 
                 jobInfo.completion(args);
                 _callbacks.Remove(jobInfo);
 
-                return true;
+                called = true;
             }
 
-            return false;
+            return called;
         }
 
         private  void

@@ -60,9 +60,8 @@ public static MageAppUILang GetLangFromBundleName(string bundleName)
 		return MageAppUILang.none;
 	}
 
-	// Uses the last dash in the whole string, so a dash after ".unity3d" would make the substring
-	// length negative.
-	int dashIndex = bundleName.LastIndexOf("-", System.StringComparison.OrdinalIgnoreCase);
+	// Uses the last dash before ".unity3d", so a dash in the version or query after it is passed over.
+	int dashIndex = bundleName.LastIndexOf("-", dotIndex, System.StringComparison.OrdinalIgnoreCase);
 	if (dashIndex == -1)
 	{
 		return MageAppUILang.none;
