@@ -46,71 +46,71 @@ public class CPAppHotInfo : ButtonWidget
             hotIconApp.transform.parent.gameObject.SetActive(true);
 
         
-        CP31AppDataHolder _holder = this._cpState.appDataHolder;
+        CP31AppDataHolder holder = this._cpState.appDataHolder;
 
-        CP31AppInfo _item = _holder.ActiveBanner;
-        if (_item == null) return -10;
+        CP31AppInfo item = holder.ActiveBanner;
+        if (item == null) return -10;
 
-        int _return = 0;
-            this.uriInStore = _item.uriInStore;
-            this.shortBundleId = _item.shortBundleId;
+        int returnCode = 0;
+            this.uriInStore = item.uriInStore;
+            this.shortBundleId = item.shortBundleId;
 
             // Загружаем иконку в ресурсы SmartLoadImage
-            Texture2D _texture = this._cpState.SmartLoadImage(_item.bannerIcon);
-            hotIconApp.GetComponent<Renderer>().material.mainTexture = _texture;
+            Texture2D texture = this._cpState.SmartLoadImage(item.bannerIcon);
+            hotIconApp.GetComponent<Renderer>().material.mainTexture = texture;
             // A failed icon hides its parent container, or the icon itself when there is no
             // parent, so no black square is shown.
-            if (_texture == Texture2D.blackTexture)
+            if (texture == Texture2D.blackTexture)
             {
-                Transform _trf = hotIconApp.transform.parent;
-                if (_trf)
-                    _trf.gameObject.SetActive(false);
+                Transform trf = hotIconApp.transform.parent;
+                if (trf)
+                    trf.gameObject.SetActive(false);
                 else
                     hotIconApp.SetActive(false);
-                _return = -1; 
+                returnCode = -1; 
             }
 
             // Если есть текст для выбранного языка
-            if (_item.langInfo != null && _item.langInfo.bannerText != null)
+            if (item.langInfo != null && item.langInfo.bannerText != null)
             {
                 // -- Update Text:
-                TextMesh _mtext = hotTextApp.GetComponent<TextMesh>();
-                if (_mtext)
+                TextMesh textMesh = hotTextApp.GetComponent<TextMesh>();
+                if (textMesh)
                 {
-                    _mtext.text = _item.langInfo.bannerText.h1;
-                    hotTextApp.transform.localPosition = _item.langInfo.bannerText.h1Position;
-                    if (String.IsNullOrEmpty(_mtext.text)) _return = -2;
+                    textMesh.text = item.langInfo.bannerText.h1;
+                    hotTextApp.transform.localPosition = item.langInfo.bannerText.h1Position;
+                    if (String.IsNullOrEmpty(textMesh.text)) returnCode = -2;
                 }
                 if (descTextApp)
                 {
-                    _mtext = descTextApp.GetComponent<TextMesh>();
-                    if (_mtext)
+                    textMesh = descTextApp.GetComponent<TextMesh>();
+                    if (textMesh)
                     {
-                        _mtext.text = _item.langInfo.bannerText.h2;
-                        descTextApp.transform.localPosition = _item.langInfo.bannerText.h2Position;
+                        textMesh.text = item.langInfo.bannerText.h2;
+                        descTextApp.transform.localPosition = item.langInfo.bannerText.h2Position;
                     }
                 }
 
                 // -- Update Screenshot:
-                GameObject gos = this.gameObject.FindChild("screenshot");
-                if (gos)
+                GameObject screenshot = this.gameObject.FindChild("screenshot");
+                if (screenshot)
                 {
-                    _texture = this._cpState.SmartLoadImage(_item.screenshot);
+                    texture = this._cpState.SmartLoadImage(item.screenshot);
 
-                    if (_texture != Texture2D.blackTexture)
+                    if (texture != Texture2D.blackTexture)
                     {
-                        gos.SetActive(true);
-                        gos.GetComponent<Renderer>().material.mainTexture = _texture;
+                        screenshot.SetActive(true);
+                        screenshot.GetComponent<Renderer>().material.mainTexture = texture;
                     }
                     else
                     {
-                        gos.SetActive(false);
-                        _return = -4;
+                        screenshot.SetActive(false);
+                        returnCode = -4;
                     }
                 }
             }
 
-        return _return;
+        return returnCode;
     }
     
     protected override void DoAwake()
@@ -127,13 +127,13 @@ public class CPAppHotInfo : ButtonWidget
     protected override bool DoBreakTouch()
     {
         // Отменить операцию если в данный момент уже закрывается окно CP. 
-        bool _result = base.DoBreakTouch();
+        bool result = base.DoBreakTouch();
         // Taps are ignored while the promotion view is closing, so the store does not open during
         // the close.
-        if (!_result)
-            _result = this._cpState.isClosingUIView;
+        if (!result)
+            result = this._cpState.isClosingUIView;
 
-        return _result;
+        return result;
     }
 
     protected override void DoTouch() 

@@ -18,8 +18,8 @@ public class CPStampController : ButtonWidget
     private bool _stampEnabled = true;
     private bool _stampShow = true;
     private Dictionary<string, Texture2D> _iconCache = new Dictionary <string, Texture2D>();
-    private bool __canAsyncUpdateIcon = true;
-    private bool __noneInitStamp = true;
+    private bool _canAsyncUpdateIcon = true;
+    private bool _stampNotInitialized = true;
 
     /* Animator Constants */
     private const string animIsShowing = "isShowing";
@@ -148,10 +148,10 @@ public class CPStampController : ButtonWidget
 
             if (this._stampEnabled)
             {
-                bool _isShow = this._stateController.stampState.show && this._stateController.stampState.enabled;
+                bool isShow = this._stateController.stampState.show && this._stateController.stampState.enabled;
 
-                this._animator.SetBool(animIsShowing, _isShow);
-                if (_isShow)
+                this._animator.SetBool(animIsShowing, isShow);
+                if (isShow)
                 {
                     // With timeInShown 15, the bounce lands between 4.5 s and about 10.65 s, and
                     // the wait after it makes the whole shown phase 15 s plus one frame.
@@ -210,30 +210,30 @@ public class CPStampController : ButtonWidget
         // the texture is still empty, so the state check is skipped.
         if (this._animator != null && this._animator.enabled && this._goIconRenderer != null && this._goIconRenderer.material.mainTexture != null)
         {
-            AnimatorStateInfo _animState = this._animator.GetCurrentAnimatorStateInfo(0);
+            AnimatorStateInfo animState = this._animator.GetCurrentAnimatorStateInfo(0);
             
-            if (!_animState.IsName("Base Layer.hiddenStamp") && !_animState.IsName("Base Layer.disabledStamp")) return;
+            if (!animState.IsName("Base Layer.hiddenStamp") && !animState.IsName("Base Layer.disabledStamp")) return;
         }
 
-        CP31AppDataHolder _holder = this._stateController.appDataHolder;
-        if (_holder == null)
+        CP31AppDataHolder holder = this._stateController.appDataHolder;
+        if (holder == null)
             return;
 
-        string _bundle = _holder.ActiveStampBundle;
-        if (String.IsNullOrEmpty(_bundle))
+        string bundle = holder.ActiveStampBundle;
+        if (String.IsNullOrEmpty(bundle))
             return;
 
-        Texture2D _texture = null;
+        Texture2D texture = null;
 
-        if (this._iconCache.ContainsKey(_bundle))
-            _texture = this._iconCache[_bundle];
+        if (this._iconCache.ContainsKey(bundle))
+            texture = this._iconCache[bundle];
 
-        if (_texture == null)
+        if (texture == null)
         {
-            _texture = this._stateController.SmartLoadImage(_bundle);
+            texture = this._stateController.SmartLoadImage(bundle);
             // SmartLoadImage can return blackTexture for a failed load. That result is never
             // cached, so a later call tries again.
-            if (_texture == Texture2D.blackTexture || _texture == null)
+            if (texture == Texture2D.blackTexture || texture == null)
             {
                 // If the load fails while updates are active, the data is reset and loaded once
                 // more. If the reset fails, the stamp is removed for the rest of the scene.
@@ -242,8 +242,8 @@ public class CPStampController : ButtonWidget
                     if (this._stateController.ResetUpdates())
                     {
                         // The holder is read again because ResetUpdates may have replaced it.
-                        _holder = this._stateController.appDataHolder;
-                        _texture = this._stateController.SmartLoadImage(_holder.ActiveStampBundle);
+                        holder = this._stateController.appDataHolder;
+                        texture = this._stateController.SmartLoadImage(holder.ActiveStampBundle);
                     }
                     else
                     {
@@ -253,11 +253,11 @@ public class CPStampController : ButtonWidget
                 }
             }
             else
-                this._iconCache[_bundle] = _texture;
+                this._iconCache[bundle] = texture;
         }
 
-        if (this._goIconRenderer != null && _texture != null)
-            this._goIconRenderer.material.mainTexture = _texture;
+        if (this._goIconRenderer != null && texture != null)
+            this._goIconRenderer.material.mainTexture = texture;
     }
 
 #endregion
@@ -268,7 +268,7 @@ public class CPStampController : ButtonWidget
     {
         // Events that arrive before InitStamp runs are ignored, because the animator and position
         // are not set up yet.
-        if (this.__noneInitStamp) return;
+        if (this._stampNotInitialized) return;
 
         this._iconCache.Clear();
 
@@ -286,7 +286,7 @@ public class CPStampController : ButtonWidget
 
                 // _stampShow is still recorded before init, so the background loop sees the latest
                 // value once it starts.
-                if (this.__noneInitStamp) return;
+                if (this._stampNotInitialized) return;
 
                 this._animator.SetBool(animIsShowing, this._stampShow);
                 // Passing true only when showing and resetIconInStampEvent is set lets the holder
@@ -295,13 +295,13 @@ public class CPStampController : ButtonWidget
                 if (this._stampShow)
                     this.DoUpdateIcon();
                 else
-                if (this.__canAsyncUpdateIcon)
+                if (this._canAsyncUpdateIcon)
                 {
-                    this.__canAsyncUpdateIcon = false;
+                    this._canAsyncUpdateIcon = false;
                     this.StartCoroutine(MgCoroutineHelper.WaitThenCallback(20, () => 
                     {
                         this.DoUpdateIcon();
-                        this.__canAsyncUpdateIcon = true;
+                        this._canAsyncUpdateIcon = true;
                     }));
                 }
             }
@@ -309,7 +309,7 @@ public class CPStampController : ButtonWidget
         else
         if (action == CPStampAction.Enabled)
         {
-            if (this.__noneInitStamp) return;
+            if (this._stampNotInitialized) return;
 
             this._animator.SetBool(animIsDisable, !activeState);
         }
@@ -317,7 +317,7 @@ public class CPStampController : ButtonWidget
 
     private void OnShowUIView(bool isShow)
     {
-        if (this.__noneInitStamp) return;
+        if (this._stampNotInitialized) return;
 
         if (isShow)
         {
@@ -344,7 +344,7 @@ public class CPStampController : ButtonWidget
 
     protected void OnActiveMainObjects(bool isActive)
     {
-        if (__noneInitStamp) return;
+        if (_stampNotInitialized) return;
         
         // The main scenario is disabled before objects are deactivated and enabled only after they
         // are reactivated, so it never runs against inactive objects. The broadcast is skipped
@@ -381,16 +381,16 @@ public class CPStampController : ButtonWidget
     protected override bool DoBreakTouch()
     {
         // Отменить операцию если в данный момент уже открыто окно CP, или если в данный момент все виджеты заблокированы. 
-        bool _result = this._appState.isShowUIView || this._appState.lockWidgets;
+        bool result = this._appState.isShowUIView || this._appState.lockWidgets;
 
         // Обработка обратной связи через AnimatorController (если сейчас марка анимируется, то результат отрицательный, только в состояниях "пуста" или "вид")
-        if (!_result && this._animator != null)
-            _result = this._animator.GetBool(animIsBouncing) || !this._animator.GetCurrentAnimatorStateInfo(0).IsName("shownStamp");
+        if (!result && this._animator != null)
+            result = this._animator.GetBool(animIsBouncing) || !this._animator.GetCurrentAnimatorStateInfo(0).IsName("shownStamp");
 
         // Проверка по списику АПП, возможно более не требуется (осталась по старинке)
-        if (!_result && this._stateController.isEmptyAppListForCurrentLang) _result = true;
+        if (!result && this._stateController.isEmptyAppListForCurrentLang) result = true;
 
-        return _result;
+        return result;
     }
 
     protected override void DoTouch() 
@@ -421,11 +421,11 @@ public class CPStampController : ButtonWidget
             return;
         }
 
-        MageAppUILang _lang = this._appState.currentLang;
+        MageAppUILang lang = this._appState.currentLang;
 
         // For languages with no promotion content, the tap goes to the developer store page
         // instead of the view.
-        if (!CPStateController.isLocalization(_lang))
+        if (!CPStateController.isLocalization(lang))
         {
             if (this.useParentalGateForNoneSupportLang)
             {
@@ -518,7 +518,7 @@ public class CPStampController : ButtonWidget
 
     private void InitStamp()
     {
-        this.__noneInitStamp = false;
+        this._stampNotInitialized = false;
 
         if (this.leftAnchor)
         {
@@ -604,11 +604,11 @@ public class CPStampController : ButtonWidget
         }
 
         // Использовать работает AspectOthers, если Aspect не зарегистрирован: 
-        MageAppAspectRatio _iRatio = MgCommonUtils.GetAspectRatio(this.workCamera);
+        MageAppAspectRatio ratio = MgCommonUtils.GetAspectRatio(this.workCamera);
         // The offset getter always provides AspectOthers, so the indexing on the next line cannot
         // miss. Reading offset first also creates _offset if it is null.
-        if (!this.offset.ContainsKey(_iRatio)) _iRatio = MageAppAspectRatio.AspectOthers;
-        this._currentOffset = this._offset[_iRatio];
+        if (!this.offset.ContainsKey(ratio)) ratio = MageAppAspectRatio.AspectOthers;
+        this._currentOffset = this._offset[ratio];
 
         // Startup is delayed by waitFramesInInit frames (default 30) so the camera and screen size
         // have settled before the corner position is computed.

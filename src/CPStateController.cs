@@ -603,24 +603,24 @@ public class CPStateController : GlobalSingletonBehaviour<CPStateController>
         return true;
     }
 
-    bool __isclosing = false;
+    bool _isClosing = false;
     [Obsolete("use property isClosingUIView")]
     public bool IsClosingUIView
     {
-        get { return __isclosing; }
+        get { return _isClosing; }
     }
 
     public bool isClosingUIView
     {
-        get { return __isclosing; }
+        get { return _isClosing; }
     }
 
     void OnCloseUIView()
     {
         // Repeated close requests during the fade are ignored until the delayed callback clears
         // the flag.
-        if (__isclosing || _cpUIViewInstance == null) return;
-        __isclosing = true;
+        if (_isClosing || _cpUIViewInstance == null) return;
+        _isClosing = true;
 
         AppState appState = GlobalSingletonBehaviour<AppState>.instance;
         // The earlier lock state is saved and restored after the close, so an outer lock is kept.
@@ -644,7 +644,7 @@ public class CPStateController : GlobalSingletonBehaviour<CPStateController>
 
             MgScreenFaderController.Run(MageAppFadingMode.In, fadingInTime);
 
-            __isclosing = false;
+            _isClosing = false;
             appState.lockWidgets = lockState;
 
             if (Messenger.eventTable.ContainsKey("mg_uiActiveMSObjects"))
@@ -663,7 +663,7 @@ public class CPStateController : GlobalSingletonBehaviour<CPStateController>
     public void ResetUIViewState()
     {
         AppState appState = GlobalSingletonBehaviour<AppState>.instance;
-        // Resets at once with no fade and does not touch __isclosing or the widget lock.
+        // Resets at once with no fade and does not touch _isClosing or the widget lock.
         appState.uiViewMode &= ~_cpUIViewMode;
         _cpUIViewMode = MageAppUIViewMode.None;
         if (_cpUIViewInstance != null)
