@@ -65,7 +65,7 @@ public class CP31AppDataHolder
 		{
 			// A language switch since the last parse rebuilds the stamp list from the stored JSON.
 			if(_currentLang != AppState.instance.currentLang)
-				ParserRawJson();
+				ParseRawJson();
 
 			if(_stampBundles == null)
 				_stampBundles = new List<string>();
@@ -75,7 +75,7 @@ public class CP31AppDataHolder
 			if(_stampBundles.Count < 1)
 			{
 				_stampBundles.Add(string.Empty);
-				DisabledStamp();
+				DisableStamp();
 			}
 			
 			return _stampBundles; 
@@ -129,8 +129,8 @@ public class CP31AppDataHolder
 			if(_currentLang != AppState.instance.currentLang)
 			{
 				// A failed reparse keeps the old or empty list and switches the stamp off.
-				if(!ParserRawJson())
-					DisabledStamp();
+				if(!ParseRawJson())
+					DisableStamp();
 			}
 			
 			if(_apps == null)
@@ -196,7 +196,7 @@ public class CP31AppDataHolder
 
 		List<string> seqBundleId = null;
 		// The language's own sequence is used only when it doesn't opt into the default one;
-		// unlike ParserRawJson, no minimum length applies here.
+		// unlike ParseRawJson, no minimum length applies here.
 		if(!branding.useDefaultSeq && branding.sequence != null)
 			seqBundleId = new List<string>(branding.sequence);
 
@@ -217,7 +217,7 @@ public class CP31AppDataHolder
 			return _loadingShortBundleIds;
 		}
 	}
-	void DisabledStamp(){
+	void DisableStamp(){
 		if(Messenger.eventTable.ContainsKey("mg_cpStampAction"))
 			Messenger.Broadcast<CPStampAction,bool>("mg_cpStampAction", CPStampAction.Enabled, false);
 	}
@@ -226,7 +226,7 @@ public class CP31AppDataHolder
 	/// Adds the banner and screenshot keys of only the first app in the sequence that matches the
 	/// edition and isn't this app; later apps are skipped by the break.
 	/// </summary>
-	void AddHotItemToLoadList(string shortBundelId, MageAppType appType,List<string> sequenceApp,List<string> hots)
+	void AddHotItemToLoadList(string shortBundleId, MageAppType appType,List<string> sequenceApp,List<string> hots)
 	{
 		if(sequenceApp == null) 
 			return;
@@ -336,7 +336,7 @@ public class CP31AppDataHolder
 		}
 	}
 
-	bool ParserRawJson()
+	bool ParseRawJson()
 	{
 		// Returns false when the config lacks cfgInfo, a usable language section or its apps
 		// object; callers then keep or disable previous data.
@@ -492,7 +492,7 @@ public class CP31AppDataHolder
 		
 		bool result;
 		try{
-			result = ParserRawJson();
+			result = ParseRawJson();
 		}catch{
 			_bundleId = lastBundleId;
 			throw;
@@ -541,29 +541,29 @@ public class CP31AppDataHolder
 	/// </summary>
 	public bool SafeParseNewJSON()
 	{
-		var s = GlobalSingletonBehaviour<CPStateController>.instance;
+		var stateController = GlobalSingletonBehaviour<CPStateController>.instance;
 		// Marks the update as finalizing before parsing, whatever the outcome.
 		CPStateController.updateState = DLCLoader.LoadingState.Finalize;
 		
 		try{
-			int lastUpdateType = s.activeUpdate;
-			s.activeUpdate = s.newUpdate;
-			if(!ParseJSON(s.localCPConfigUri,s.activeUpdate == 0)){
-				s.activeUpdate = lastUpdateType;
-				if(!ParseJSON(s.localCPConfigUri,s.activeUpdate == 0)){
-					s.activeUpdate = 0;
-					if(!ParseJSON(s.localCPConfigUri,true)){
-						DisabledStamp();
+			int lastUpdateType = stateController.activeUpdate;
+			stateController.activeUpdate = stateController.newUpdate;
+			if(!ParseJSON(stateController.localCPConfigUri,stateController.activeUpdate == 0)){
+				stateController.activeUpdate = lastUpdateType;
+				if(!ParseJSON(stateController.localCPConfigUri,stateController.activeUpdate == 0)){
+					stateController.activeUpdate = 0;
+					if(!ParseJSON(stateController.localCPConfigUri,true)){
+						DisableStamp();
 						return false;
 					}
 				}
 			}
 		}catch{
-			if(s != null)
-				s.activeUpdate = 0;
+			if(stateController != null)
+				stateController.activeUpdate = 0;
 			
 			Debug.LogError("SafeParseNewJSON exception: ".AddTime());
-			DisabledStamp();
+			DisableStamp();
 			return false;
 		}
 		return true;

@@ -12,7 +12,7 @@ public class CPAppInfoLoader : DLCLoader
 	private const string sectionCatConfig    = "catconfig";			// current Category branding
 	private const string sectionAppConfig    = "appconfig";			// specific Category + language branding 
 	
-	private bool _skipedContent = true;
+	private bool _skippedContent = true;
 
 	internal static void Run(string uriAppConfig, string uriCatConfig, string uriCommonConfig){
 
@@ -29,7 +29,7 @@ public class CPAppInfoLoader : DLCLoader
 	protected override void DoAfterLoadingItem(string key, WWW www)
 	{
 		// Once a config has been read, stored or unchanged, later items are ignored.
-		if(_isBreakPackRequest || !_skipedContent)
+		if(_isBreakPackRequest || !_skippedContent)
 			return;
 
 		// Only a failure of the common config triggers a retry; the app config may fail silently.
@@ -73,14 +73,14 @@ public class CPAppInfoLoader : DLCLoader
 			{
 				string cpFileName = ctrl.localNewCPConfigUri;
 				File.WriteAllBytes(cpFileName,bytes);
-				_skipedContent = false;
+				_skippedContent = false;
 				// Stops loading the remaining items once a changed config is saved.
 				_isBreakPackRequest = true;
 				_isRetryLoad = false;
 			}
 			else
 			{
-				_skipedContent = true;
+				_skippedContent = true;
 				_isBreakPackRequest = true;
 			}
 		}catch{
@@ -91,7 +91,7 @@ public class CPAppInfoLoader : DLCLoader
 
 	protected override void DoAfterLoadingPackage ()
 	{
-		bool noBrand = _skipedContent || _isRetryLoad;
+		bool noBrand = _skippedContent || _isRetryLoad;
 		if(!noBrand)
 		{
 			// Under 32 MiB free (33554432 bytes) aborts even a new config, since its images still

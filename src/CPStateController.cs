@@ -28,7 +28,7 @@ public class CPStateController : GlobalSingletonBehaviour<CPStateController>
     const string cpSubFolder = "/UI/CP";
     const string cpResFolder = "UI/CP";
     const string cpSubFolderWithSlash = "/UI/CP/";
-    const string cpResFolderWithSplash = "UI/CP/";
+    const string cpResFolderWithSlash = "UI/CP/";
 
     public bool isBackgroundWorker = true;
     public bool isAccessToRunUpdate = true;
@@ -260,7 +260,7 @@ public class CPStateController : GlobalSingletonBehaviour<CPStateController>
             // because Resources.Load does not use one.
             return _localCPAppConfigUri + activeUpdate.ToString() + "/" + imageName + ".png";
         }
-        return cpResFolderWithSplash + imageName;
+        return cpResFolderWithSlash + imageName;
     }
 
     public Texture2D SmartLoadImage(string imageName)
@@ -462,7 +462,7 @@ public class CPStateController : GlobalSingletonBehaviour<CPStateController>
         _remoteCPConfigUri = _remoteCPUri + "/" + Application.platform + cpConfigFile;
 
         _localCPAppConfigUri = Application.persistentDataPath + "/" + appInfo.activeAppTypeStr + cpSubFolderWithSlash;
-        _localCPResConfigUri = cpResFolderWithSplash + cpConfigName;
+        _localCPResConfigUri = cpResFolderWithSlash + cpConfigName;
 
         // Any Run or Stop state saved by an earlier session is replaced, so a new session is
         // allowed to update.
@@ -1055,12 +1055,12 @@ public class CP31CfgInfo
 
     public static CP31CfgInfo FromJSON(JSONObject json)
     {
-        CP31CfgInfo appInfo = new CP31CfgInfo();
-        appInfo.sequence = new List<string>();
+        CP31CfgInfo cfgInfo = new CP31CfgInfo();
+        cfgInfo.sequence = new List<string>();
         // parsedCode: 1 = parsed from json, 2 = json was null, -1 = "seq" unreadable, -2 = "apps"
         // unreadable. The -1 and -2 codes are set only on the local object; the object returned
         // keeps code 0 and null lists.
-        appInfo.parsedCode = 1; // default from JSON
+        cfgInfo.parsedCode = 1; // default from JSON
 
         if (json != null)
         {
@@ -1072,23 +1072,23 @@ public class CP31CfgInfo
                 {
                     for (int i = 0; i < jsonResult.list.Count; i++)
                     {
-                        appInfo.sequence.Add(jsonResult.list[i].str);
+                        cfgInfo.sequence.Add(jsonResult.list[i].str);
                     }
                 }
                 else
                 {
-                    appInfo.parsedCode = -1;
+                    cfgInfo.parsedCode = -1;
                     return new CP31CfgInfo();
                 }
             }
 
-            if (appInfo.apps == null)
+            if (cfgInfo.apps == null)
             {
-                appInfo.apps = new List<CP31AppInfo>();
+                cfgInfo.apps = new List<CP31AppInfo>();
             }
             else
             {
-                appInfo.apps.Clear();
+                cfgInfo.apps.Clear();
             }
             
             if (json.keys.Contains("apps"))
@@ -1103,20 +1103,20 @@ public class CP31CfgInfo
                         JSONObject jsonItem = jsonResult.GetField(jsonResult.keys[n]);
                         if (jsonItem != null && jsonItem.IsObject)
                         {
-                            appInfo.apps.Add(CP31AppInfo.FromJSON(jsonResult.keys[n], jsonItem));
+                            cfgInfo.apps.Add(CP31AppInfo.FromJSON(jsonResult.keys[n], jsonItem));
                         }
                     }
                 }
                 else
                 {
-                    appInfo.parsedCode = -2;
+                    cfgInfo.parsedCode = -2;
                     return new CP31CfgInfo();
                 }
             }
         }
-        else appInfo.parsedCode = 2; // default from JSON, sequence
+        else cfgInfo.parsedCode = 2; // default from JSON, sequence
 
-        return appInfo;
+        return cfgInfo;
     }
 
     

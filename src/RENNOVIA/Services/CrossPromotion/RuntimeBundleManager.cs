@@ -100,11 +100,11 @@ namespace RENNOVIA.Services.CrossPromotion
         {
             // Returns null on any miss. The caller has to ask again once the download has
             // finished.
-            var copyOfAssets = default(AssetBundle);
+            var cachedBundle = default(AssetBundle);
 
-            TryGetCachedBundle(bundleName, out copyOfAssets);
+            TryGetCachedBundle(bundleName, out cachedBundle);
 
-            if (copyOfAssets == null)
+            if (cachedBundle == null)
             {
                 // A miss starts a download unless one started here is still pending.
                 // allowMultiThread bypasses that gate.
@@ -117,7 +117,7 @@ namespace RENNOVIA.Services.CrossPromotion
                     GetAssetBundleAsync(bundleName);
                 }
             }
-            return copyOfAssets;
+            return cachedBundle;
         }
         
         public  void
@@ -125,16 +125,16 @@ namespace RENNOVIA.Services.CrossPromotion
                 string bundleName
                 )
         {
-            var copyOfAssets = default(AssetBundle);
-            TryGetCachedBundle(bundleName, out copyOfAssets);
+            var cachedBundle = default(AssetBundle);
+            TryGetCachedBundle(bundleName, out cachedBundle);
 
-            if (copyOfAssets != null)
+            if (cachedBundle != null)
             {
-                BundleDownloadEventArgs memoryBundleDownloadArgs = new BundleDownloadEventArgs(copyOfAssets.name, "Downloaded from RAM", 0f, 1f, copyOfAssets);
+                BundleDownloadEventArgs memoryBundleDownloadArgs = new BundleDownloadEventArgs(cachedBundle.name, "Downloaded from RAM", 0f, 1f, cachedBundle);
 
                 // A queued callback takes precedence. DownloadCompleted fires only when no
                 // callback for the name is waiting.
-                if (!HasCallback(bundleName, memoryBundleDownloadArgs))
+                if (!CallQueuedCallbacks(bundleName, memoryBundleDownloadArgs))
                 {
                     if (DownloadCompleted != null)
                     {
@@ -177,7 +177,7 @@ namespace RENNOVIA.Services.CrossPromotion
         }
         
         private bool
-            HasCallback(
+            CallQueuedCallbacks(
                     string bundleName, 
                     BundleDownloadEventArgs args
                     )
@@ -233,7 +233,7 @@ namespace RENNOVIA.Services.CrossPromotion
             // is already cached.
             _cachedBundles.Add(args.bundleName, args.bundle);
 
-            if (!HasCallback(args.bundleName, args))
+            if (!CallQueuedCallbacks(args.bundleName, args))
             {
                 if (DownloadCompleted != null)
                 {

@@ -14,8 +14,8 @@ public static string GetShortBundle(string fullBundleName)
 	}
 
 	// The start index is just past the prefix, or 0 if the prefix is absent.
-	var firstLetterInWord = LastLetterInWordIndex(fullBundleName, _prefabBundlePrefix);
-	var firstLetter = (firstLetterInWord != -1) ? firstLetterInWord : 0;
+	var indexAfterPrefix = IndexAfterWord(fullBundleName, _prefabBundlePrefix);
+	var firstLetter = (indexAfterPrefix != -1) ? indexAfterPrefix : 0;
 
 	// replacing icon from the end of name, if found
 	var iconIndex = fullBundleName.IndexOf(CrossConstants.defaultIcoBundleName, System.StringComparison.OrdinalIgnoreCase) - 1;
@@ -67,11 +67,11 @@ public static MageAppUILang GetLangFromBundleName(string bundleName)
 		return MageAppUILang.none;
 	}
 
-	string shortBundleName = bundleName.Substring(dashIndex + 1, dotIndex - dashIndex - 1);
+	string langToken = bundleName.Substring(dashIndex + 1, dotIndex - dashIndex - 1);
 
 	try
 	{
-		var enumLang = shortBundleName.ConvertToEnum<MageAppUILang>();
+		var enumLang = langToken.ConvertToEnum<MageAppUILang>();
 		return enumLang;
 	}
 	catch
@@ -80,7 +80,7 @@ public static MageAppUILang GetLangFromBundleName(string bundleName)
 	}
 }
 
-private static int LastLetterInWordIndex(string sentence, string word)
+private static int IndexAfterWord(string sentence, string word)
 {
 	if (string.IsNullOrEmpty(sentence) || string.IsNullOrEmpty(word)) 
 	{
@@ -104,14 +104,14 @@ private static string ShortBundleName(string fullBundleName)
 	    return string.Empty;
 	}
 
-	var firstLetterInWord = LastLetterInWordIndex(fullBundleName, _prefabBundlePrefix);
-	var firstLetter = (firstLetterInWord != -1) ? firstLetterInWord : 0;
+	var indexAfterPrefix = IndexAfterWord(fullBundleName, _prefabBundlePrefix);
+	var firstLetter = (indexAfterPrefix != -1) ? indexAfterPrefix : 0;
 
-	var lastLetterInWord = LastLetterInWordIndex(fullBundleName, CrossConstants.defaultIcoBundleName);
-	if (lastLetterInWord == -1)
-	    lastLetterInWord = LastLetterInWordIndex(fullBundleName, CrossConstants.defaultBannerBundleName);
+	var indexAfterType = IndexAfterWord(fullBundleName, CrossConstants.defaultIcoBundleName);
+	if (indexAfterType == -1)
+	    indexAfterType = IndexAfterWord(fullBundleName, CrossConstants.defaultBannerBundleName);
 	// The end index is just past the icon or banner word, so that word stays in the result.
-	var lastLetter = (lastLetterInWord != -1) ? lastLetterInWord : fullBundleName.Length;
+	var lastLetter = (indexAfterType != -1) ? indexAfterType : fullBundleName.Length;
 	
 	return fullBundleName.Substring(firstLetter, lastLetter - firstLetter);
 }
