@@ -573,7 +573,7 @@ public class CPStampController : ButtonWidget
         this._stateController = CPStateController.instance;
         this._stateController.ResetUIViewState();
 
-        this._trfMove = this.transform.parent.gameObject.transform;
+        this._trfMove = this.transform.parent;
         // The parent is parked far off-screen until InitStamp positions it after waitFramesInInit
         // frames.
         this._trfMove.position = new Vector3(8192, -8192, 0);

@@ -336,7 +336,6 @@ public class CPStateController : GlobalSingletonBehaviour<CPStateController>
                 updateState = DLCLoader.LoadingState.Ready;
                 break;
             case DLCLoader.ActionState.AfterDone:
-                CP31AppDataHolder appDataHolderNew = this.appDataHolderNew;
                 //pre-jsonnew
                 if (appDataHolderNew.ParseJSON(localNewCPConfigUri, false) == false)
                 {
@@ -370,7 +369,6 @@ public class CPStateController : GlobalSingletonBehaviour<CPStateController>
                         _appDataHolder.ClearAppData();
                     }
 
-                    _appDataHolder = null;
                     _appDataHolder = _appDataHolderNew;
                     _appDataHolderNew = null;
                     updateState = DLCLoader.LoadingState.Ready;
@@ -586,7 +584,7 @@ public class CPStateController : GlobalSingletonBehaviour<CPStateController>
         GameObject uiPrefab = Resources.Load(cpPrefabName) as GameObject;
         if (uiPrefab == null) return false;
 
-        _cpUIViewInstance = GameObject.Instantiate(uiPrefab) as GameObject;
+        _cpUIViewInstance = GameObject.Instantiate(uiPrefab);
 
         _cpUIViewMode = AppSettings.instance.cp.uiViewMode;
         // The panel's mode flags are added with OR so other active view modes stay set; closing
@@ -1048,7 +1046,6 @@ public class CP31CfgInfo
             {
                 jsonResult.AddField(apps[n].shortBundleId, apps[n].ToJSON());
             }
-            jsonResult = JSONObject.arr;
         }
         return json;
     }

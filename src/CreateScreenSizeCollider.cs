@@ -22,7 +22,7 @@ float camWidth = camHeight * Camera.main.aspect;
 Vector2 colliderAddition = new Vector2(50f, 50f);
 Vector2 size = new Vector2(camWidth + colliderAddition.x, camHeight + colliderAddition.y);
 
-Vector2 worldPosition = (Vector2)new Vector3(Camera.main.transform.position.x, Camera.main.transform.position.y, 0);
+Vector2 worldPosition = new Vector2(Camera.main.transform.position.x, Camera.main.transform.position.y);
 Vector3 colCenter = transform.InverseTransformPoint(worldPosition);
 
 col.center = colCenter;

@@ -54,8 +54,7 @@ public class UA_LangSwitchesCounter : GlobalSingletonBehaviour<UA_LangSwitchesCo
 
     void SendEvent(string eventSuffix, MageAppUILang lang, float seconds)
     {
-        var minutes = SecondsToMinutes(seconds);
-        SendEvent(eventSuffix, lang, minutes);
+        SendEvent(eventSuffix, lang, SecondsToMinutes(seconds));
     }
 
     void SendEvent(string eventSuffix, MageAppUILang lang, string eventValue)
@@ -65,8 +64,8 @@ public class UA_LangSwitchesCounter : GlobalSingletonBehaviour<UA_LangSwitchesCo
             return;
         }
 
-        // Languages are split into two event groups at enum value 10.
-        var langPrefix = (int)lang >= 10 ? "ko+" : "en-zh";
+        // Languages are split into two event groups, from ko on and before it.
+        var langPrefix = lang >= MageAppUILang.ko ? "ko+" : "en-zh";
         var eventName = "rennovia.cp." + eventSuffix + "." + langPrefix;
 
         Analytics.CustomEvent(eventName, new Dictionary<string, object> {

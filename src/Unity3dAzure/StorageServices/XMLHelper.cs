@@ -44,7 +44,7 @@ namespace Unity3dAzure.StorageServices
             {
                 // A root element that does not match T makes Deserialize throw
                 // InvalidOperationException.
-                return (T)serializer.Deserialize(reader) as T;
+                return serializer.Deserialize(reader) as T;
             }
         }
     }

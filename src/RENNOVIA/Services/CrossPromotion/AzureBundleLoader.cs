@@ -72,8 +72,7 @@ namespace RENNOVIA.Services.CrossPromotion
             StorageServiceClient client = new StorageServiceClient("exampleaccount", "AccessKeyPlaceholder");
 
             var headers = new System.Collections.Generic.Dictionary<string, string>();
-            var ends = _fullBundleName;
-            var file = System.IO.Path.GetFileName(ends);
+            var file = System.IO.Path.GetFileName(_fullBundleName);
             headers.Add("x-ms-blob-content-disposition", string.Format("attachment; filename=\"{0}\"", file));
 
             headers.Add("x-ms-blob-type", "BlockBlob");
@@ -112,7 +111,7 @@ namespace RENNOVIA.Services.CrossPromotion
                         // 1000000 Content-Length gives 0.25.
                         var streamableBundleLen = (request.request.downloadedBytes / Convert.ToDouble(request.request.GetResponseHeaders()["Content-Length"]));
 
-                            ProgressOccured(new BundleDownloadEventArgs(_fullBundleName, request.request.error, (float)request.request.downloadedBytes, (float)streamableBundleLen));
+                            ProgressOccured(new BundleDownloadEventArgs(_fullBundleName, request.request.error, request.request.downloadedBytes, (float)streamableBundleLen));
                     }
                 }
 
@@ -135,7 +134,7 @@ namespace RENNOVIA.Services.CrossPromotion
                     yield break;
                 }
 
-                DownloadCompleted(new BundleDownloadEventArgs(bundle.name, string.Empty, (float)request.request.downloadedBytes, 1f,  bundle));
+                DownloadCompleted(new BundleDownloadEventArgs(bundle.name, string.Empty, request.request.downloadedBytes, 1f,  bundle));
             }
 
             _isDownloading = false;

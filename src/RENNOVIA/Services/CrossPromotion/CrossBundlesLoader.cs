@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using RENNOVIA.Services.CrossPromotion;
 
 namespace RENNOVIA.Services.CrossPromotion
 {
@@ -257,7 +256,7 @@ var scaleTransform = prefab.transform.GetChild(0);
 
 // An invisible object whose collider takes touches over the close button image.
 var closeButton = new GameObject("close_banner");
-closeButton.transform.parent = scaleTransform.transform;
+closeButton.transform.parent = scaleTransform;
 closeButton.transform.localPosition = Vector3.zero;
 closeButton.transform.localScale = Vector3.one;
 closeButton.transform.localRotation = Quaternion.identity;

@@ -2,7 +2,6 @@ using FullInspector;
 using FullSerializer;
 using UnityEngine;
 using System;
-using RENNOVIA.Services.CrossPromotion;
 
 namespace RENNOVIA.Services.CrossPromotion
 {

@@ -71,8 +71,7 @@ public static MageAppUILang GetLangFromBundleName(string bundleName)
 
 	try
 	{
-		var enumLang = langToken.ConvertToEnum<MageAppUILang>();
-		return enumLang;
+		return langToken.ConvertToEnum<MageAppUILang>();
 	}
 	catch
 	{
